@@ -1,0 +1,290 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Cache;
+using System.Security.Cryptography;
+using Vault.Server.Adapters;
+using Vault.Server.Exceptions;
+
+namespace Vault.Server.Stores
+{
+    /// <summary>
+    /// A container mapped to a directory on the remote drive.
+    /// </summary>
+    public sealed class RemoteFolder : StoreEntry, IDriveCollection, IDriveItem
+    {
+        private readonly System.Collections.Generic.Dictionary<string, System.WeakReference> children = new System.Collections.Generic.Dictionary<string, System.WeakReference>(StringComparer.OrdinalIgnoreCase);
+
+        public RemoteFolder(RemoteFolder parent, StoreSettings settings, string path, DriveMaker.DriveEntryInfo entry)
+            : base(parent, settings.Clone(), path, entry)
+        {
+        }
+
+        /// <summary>Gets the items contained by this collection.</summary>
+        public IEnumerable<IDriveItem> Items
+        {
+            get
+            {
+                lock (children)
+                {
+                    var trash = new HashSet<WeakReference>(children.Values);
+                    var items = new List<IDriveItem>();
+
+                    Settings.Logger.Log("Get directory "+ItemPath);
+                    DriveMaker.DirectoryListing root = Settings.GetDirectory(ItemPath);
+                    foreach (DriveMaker.DriveEntryInfo f in root.GetDirectories())
+                    {
+                        if (f.Filename != null && f.Filename != "." && f.Filename != "..")
+                        {
+                            var name = Settings.GetFileName(f.Filename);
+                            WeakReference item;
+                            RemoteFolder folder = null;
+                            if (children.TryGetValue(name, out item))
+                                if ((folder = item.Target as RemoteFolder) == null) trash.Remove(item);
+                            if (folder == null)
+                            {
+                                folder = new RemoteFolder(this, Settings, f.FullName, f);
+                                children[name] = new WeakReference(folder);
+                            }
+                            items.Add(folder);
+                        }
+                    }
+                    foreach (DriveMaker.DriveEntryInfo f in root.GetFiles())
+                    {
+                        var name = Settings.GetFileName(f.FullName);
+                        WeakReference item;
+                        RemoteFile file = null;
+                        if (children.TryGetValue(name, out item))
+                            if ((file = item.Target as RemoteFile) == null) trash.Remove(item);
+                        if (file == null)
+                        {
+                            bool isEncrypted = Settings.EncryptionEnabled && Settings.IsEncryptedName(f.FullName);
+                            if (isEncrypted) f.StripSuffix(".fnenc");
+                            file = new RemoteFile(this, Settings, f.FullName, f, isEncrypted);
+                            children[name] = new WeakReference(file);
+                        }
+                        items.Add(file);
+                    }
+
+                    return items.ToArray();
+                }
+            }
+        }
+
+        /// <summary>Returns the resource for a specified path inside the current container 
+        /// (or <c>null</c> if the item does not exist.</summary>
+        public IDriveItem GetChild(string name)
+        {
+            var itemPath = Settings.CombinePath(ItemPath, name);
+            Settings.Logger.Log("Get "+ItemPath);
+            DriveMaker.DirectoryListing root = Settings.GetDirectory(ItemPath);
+            var f = root.FindDirectory(name);
+            if (f == null) f = root.FindFile(name);
+            if (f == null && Settings.EncryptionEnabled) f = root.FindFile(name + ".fnenc");
+            if (f != null)
+            {
+                if (f.FileType == DriveMaker.DriveEntryInfo.EntryKind.Directory)
+                    return new RemoteFolder(this, Settings, itemPath, f);
+                bool isEncrypted = Settings.EncryptionEnabled && Settings.IsEncryptedName(f.Filename);
+                if (isEncrypted) 
+                {
+                    if (f.Filename.EndsWith(".fnenc", StringComparison.InvariantCultureIgnoreCase))
+                        f.StripSuffix(".fnenc");
+                    if (itemPath.EndsWith(".fnenc", StringComparison.InvariantCultureIgnoreCase))
+                        itemPath = itemPath.Substring(0, itemPath.LastIndexOf('.'));
+                }
+                return new RemoteFile(this, Settings, itemPath, f, isEncrypted);
+            }
+            return null;
+        }
+
+        public IDriveCollection CreateCollection(string name)
+        {
+            var pathName = Settings.CombinePath(ItemPath, name);
+            if (!Settings.IsCreationPending(pathName))
+            {
+                Settings.Logger.Log("Create "+pathName);
+                if (!Settings.Connection.CreateFolder(pathName))
+                    throw new StorageException("Failed creating "+pathName);
+                var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
+                f.SetName(name);
+                f.SetType(DriveMaker.DriveEntryInfo.EntryKind.Directory);
+                f.SetPath(ItemPath);
+                Settings.AddFolder(pathName);
+                return new RemoteFolder(this, Settings, pathName, f);
+            }
+            else
+            {
+                int count = 0;
+                do
+                {
+                    System.Threading.Thread.Sleep(1000);
+                    var item = GetChild(name);
+                    if (item != null)
+                        return (IDriveCollection)item;
+                    count++;
+                } while (count < 30);
+                throw new StorageException("Failed (2) creating " + pathName);
+            }
+        }
+
+        public void Delete(IDriveItem item)
+        {
+            var _item = (StoreEntry)item;
+            var folderPath = _item.ItemPath;
+            if (item is RemoteFile)
+            {
+                Settings.Logger.Log("Delete file "+folderPath);
+                if (((RemoteFile)item).IsEncrypted && Settings.EncryptionEnabled)
+                {
+                    if (!Settings.Connection.DeleteFile(folderPath + ".fnenc", false))
+                        throw new StorageException("Failed deleting file: " + folderPath);
+                    Settings.RemoveFile(folderPath + ".fnenc");
+                }
+                else
+                {
+                    if (!Settings.Connection.DeleteFile(folderPath, false))
+                        throw new StorageException("Failed deleting file: " + folderPath);
+                    Settings.RemoveFile(folderPath);
+                }
+            }
+            else
+            {
+                Settings.Logger.Log("Delete folder "+folderPath);
+                if (!Settings.Connection.DeleteFolder(folderPath))
+                    throw new StorageException("Failed deleting folder: " + folderPath);
+                Settings.RemoveFolder(folderPath);
+            }
+        }
+
+        public IDriveDocument CreateDocument(string name)
+        {
+            var pathName = Settings.CombinePath(ItemPath, name);
+            Settings.Logger.Log("Create file "+pathName);
+
+            var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
+            f.SetName(name);
+            f.SetType(DriveMaker.DriveEntryInfo.EntryKind.File);
+            f.SetPath(ItemPath);
+            var file = new RemoteFile(this, Settings, pathName, f, Settings.EncryptionEnabled);
+            lock (children)
+            {
+                children.Add(name, new WeakReference(file));
+            }
+            if (Settings.EncryptionEnabled) Settings.AddFile(pathName + ".fnenc");
+            else Settings.AddFile(pathName);
+            return file;
+        }
+
+        public IDriveItem CopyItem(IDriveItem source, string newName, bool overwrite)
+        {
+            var newPathName = Settings.CombinePath(ItemPath, newName);
+
+            if (source.IsCollection)
+            {
+                Settings.Logger.Log("Copy folder "+source.ItemPath+" to "+newPathName);
+                CopyFolder(source.ItemPath,newPathName,true);
+                var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
+                f.SetType(DriveMaker.DriveEntryInfo.EntryKind.Directory);
+                f.SetName(newName);
+                f.SetPath(ItemPath);
+                var folder = new RemoteFolder(this, Settings, newPathName, f);
+                lock (children)
+                {
+                    children.Add(newName, new WeakReference(folder));
+                }
+                return folder;
+            }
+            else
+            {
+                Settings.Logger.Log("Upload "+source.ItemPath);
+                bool partialError = false;
+                if (!Settings.Connection.Upload(source.ItemPath, Settings.GetFileName(source.ItemPath), newPathName, false, out partialError) && !partialError)
+                    throw new StorageException("Upload failed for: " + newPathName);
+                var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
+                f.SetType(DriveMaker.DriveEntryInfo.EntryKind.File);
+                f.SetName(newName);
+                f.SetSize(((RemoteFile)source).Size);
+                f.SetDate(((RemoteFile)source).ModificationDate);
+                f.SetPath(ItemPath);
+                var file = new RemoteFile(this, Settings, newPathName, f, Settings.EncryptionEnabled);
+                lock (children)
+                {
+                    children.Add(newName, new WeakReference(file));
+                }
+                return file;
+            }
+        }
+
+        private void CopyFolder(string sourcePath, string targetPath, bool recursive)
+        {
+            try { Settings.Connection.CreateFolder(targetPath); }
+            catch { }
+        }
+        
+        public IDriveItem Rename(IDriveItem source, string newName)
+        {
+            var sourceName = "";
+            var _source = (StoreEntry)source;
+
+            sourceName = _source.ItemPath;
+            if (sourceName.Equals(""))
+                throw new Exception("Path to the source item not defined.");
+
+            var newPathName = Settings.CombinePath(ItemPath, newName);
+
+            if (source.IsCollection)
+            {
+                Settings.Logger.Log("Rename folder "+sourceName + " to "+newPathName);
+                if (!Settings.Connection.Move(sourceName, newPathName, false))
+                    throw new Exception("rename failed for: " + sourceName);
+                var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
+                f.SetType(DriveMaker.DriveEntryInfo.EntryKind.Directory);
+                f.SetName(newName);
+                f.SetPath(ItemPath);
+                var folder = new RemoteFolder(this, Settings, newPathName, f);
+                lock (children)
+                {
+                    children.Add(newName, new WeakReference(folder));
+                }
+                Settings.RenameFolder(sourceName, newPathName);
+                return folder;
+            }
+            else
+            {
+                Settings.Logger.Log("Rename file" + sourceName + " to " + newPathName);
+                if (((RemoteFile)source).IsEncrypted && Settings.EncryptionEnabled)
+                {
+                    if (!Settings.Connection.Move(sourceName + ".fnenc", newPathName + ".fnenc", false))
+                        throw new Exception("Rename failed for" + sourceName);
+                    Settings.RenameFile(sourceName + ".fnenc", newPathName+".fnenc");
+                }
+                else
+                {
+                    if (!Settings.Connection.Move(sourceName, newPathName, false))
+                        throw new Exception("Rename failed for: " + sourceName);
+                    Settings.RenameFile(sourceName, newPathName);
+                }
+
+                var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
+                f.SetType(DriveMaker.DriveEntryInfo.EntryKind.File);
+                f.SetName(newName);
+                f.SetPath(ItemPath);
+                f.SetSize(((RemoteFile)source).Size);
+                f.SetDate(((RemoteFile)source).ModificationDate);
+                var file = new RemoteFile(this, Settings, newPathName, f, ((RemoteFile)source).IsEncrypted);
+                lock (children)
+                {
+                    children.Add(newName, new WeakReference(file));
+                }
+                return file;
+            }
+        }
+
+        void IDriveItem.SetModificationDate(DateTime a) { SetModificationDate(a); }
+        string IDriveItem.Name { get { return Name; } set { Name = value; } }
+        bool IDriveItem.IsCollection { get { return IsCollection; } }
+        int IDriveItem.Hidden { get { return Hidden; } }
+    }
+}
