@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Win32ErrorHelper = ErrorLogging.NativeErrors;
 
 namespace DriveMaker
 {

@@ -8,6 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Win32ErrorHelper = ErrorLogging.NativeErrors;
 
 namespace DriveMaker
 {
@@ -47,6 +48,7 @@ namespace DriveMaker
         /// </summary>
         public int ReadWriteTimeoutSeconds = 4 * 60;  // # of seconds to wait for a timeout
         public int TimeoutSeconds = 1 * 60;
+        public int Timeout { get { return TimeoutSeconds; } set { TimeoutSeconds = value; } }
         public int MaxRequestsPerSecond = 10; // max number of requests per second
         public System.Text.Encoding Encoding = System.Text.Encoding.UTF8;
         public int LastError = -1;
@@ -130,8 +132,8 @@ namespace DriveMaker
                 if (useDetails)
                 {
                     ExceptionFormatter formatter = new ExceptionFormatter();
-                    formatter.BuildLogText(ref exception);
-                    Logger.Log("Error details: + message");
+                    string message = formatter.BuildLogText(ref exception);
+                    Logger.Log("Error details: " + message);
                 }
             }
         }
@@ -259,6 +261,8 @@ namespace DriveMaker
             return new DirectoryListing(listing, lastListedDirectory, this);
         }
 
+        public DirectoryListing ReadDirectory(string dir) { return GetListing(dir); }
+
         public List<string> GetFiles(string directory)
         {
             List<string> result = new List<string>();
@@ -274,7 +278,7 @@ namespace DriveMaker
         {
             List<string> result = new List<string>();
             DirectoryListing listing = GetListing(directory);
-            foreach (DriveEntryInfo entry in listing.GetDirectoryEntries())
+            foreach (DriveEntryInfo entry in listing.GetFileEntries())
             {
                 result.Add(entry.Filename);
             }
@@ -1225,6 +1229,8 @@ namespace DriveMaker
             return true;
         }
 
+        public bool DeleteFile(string filename, bool log) { return DeleteRemoteFile(filename, log); }
+
         public bool FileExists(string filename, out string errorMessage)
         {
             errorMessage = "";
@@ -1354,7 +1360,7 @@ namespace DriveMaker
             // RenameTo is sent as an absolute server path, so it carries BasePath. The source
             // reaches the server through the URI.
             string toName = BasePath + GetFullPath(newName);
-            if (toName == fromName) { throw new System.ApplicationException("Source and target are the same"); }
+            if (toName == BasePath + fromName) { throw new System.ApplicationException("Source and target are the same"); }
             string remoteUri = Hostname + BasePath + fromName;
             FtpWebRequest request = GetRequest(remoteUri, false);
             request.UseBinary = false;
@@ -1372,6 +1378,10 @@ namespace DriveMaker
 
             return true;
         }
+
+        public bool Move(string sourceName, string newName, bool logErrors) { return RenameFile(sourceName, newName, logErrors); }
+
+        public bool CreateFolder(string directory) { return CreateDirectory(directory); }
 
         public bool CreateDirectory(string directory)
         {

@@ -1884,6 +1884,8 @@ namespace ErrorLogging
         /// text for 5. If the text can't be read, the message still starts "Windows Error: 5 " and
         /// ends with that trailing space.
         /// </summary>
+        public static Exception CreateWin32Exception() { return GetLastWin32Exception(); }
+
         public static Exception GetLastWin32Exception()
         {
             string sDesc = "";

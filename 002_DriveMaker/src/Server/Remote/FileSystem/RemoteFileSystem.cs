@@ -2,6 +2,11 @@ namespace Server.Remote.FileSystem
 {
     using ErrorLogging;
     using System;
+    using Common.Security.Cryptography;
+    using Logger = DriveMaker.SiteLogger;
+    using CachedListing = DriveMaker.DirectoryListing;
+    using ClientSession = DriveMaker.FtpClient;
+    using RemoteEntry = DriveMaker.DriveEntryInfo;
 
     public class RemoteFileSystem
     {
@@ -37,11 +42,10 @@ namespace Server.Remote.FileSystem
         public bool Connect()
         {
             bool result = false;
-            this.Session = new ClientSession(this.Host, this.UserName, this.Password);
-            this.Session.AutoReconnect = this.AutoReconnect;
-            this.Session.ResumeTransfers = this.AllowResume;
+            this.Session = new ClientSession(this.Host, this.UserName, this.Password, true, "/");
+            this.Session.Logger = this.Log;
             this.Session.Port = this.Port;
-            this.Session.UseSsl = this.UseSecureConnection;
+            this.Session.EnableSsl = this.UseSecureConnection;
             this.Session.UsePassive = this.PassiveMode;
             bool flag = false;
             if (this.EncryptFiles)
@@ -484,6 +488,35 @@ namespace Server.Remote.FileSystem
                 str = path.Substring(index + 1);
             }
             return str;
+        }
+
+        // The names the FTP store (Vault) uses for the members above.
+        public Logger Logger { get { return this.Log; } }
+        public ClientSession Connection { get { return this.Session; } }
+        public bool EncryptionEnabled { get { return this.EncryptFiles; } }
+        public byte[] KeyBytes { get { return this.KeyPrefix; } }
+        public CachedListing GetDirectory(string path) { return this.GetListing(path); }
+        public void AddFile(string path) { this.AddFileToCache(path); }
+        public void RemoveFile(string path) { this.RemoveFileFromCache(path); }
+        public void RenameFile(string oldPath, string newPath) { this.RenameFileInCache(oldPath, newPath); }
+
+        /// <summary>A memberwise copy: it shares the session, the cipher and the listing cache.</summary>
+        public RemoteFileSystem Clone()
+        {
+            return (RemoteFileSystem)this.MemberwiseClone();
+        }
+
+        /// <summary>
+        /// True when the cache already holds a listing for the folder path, i.e. its creation has
+        /// been recorded (AddDirectoryToCache) or it was listed; the caller then waits for it to
+        /// show up instead of creating it again.
+        /// </summary>
+        public bool IsCreationPending(string path)
+        {
+            lock (this.listingCache)
+            {
+                return this.CacheEnabled && this.listingCache.ContainsKey(path.ToUpper());
+            }
         }
     }
 }

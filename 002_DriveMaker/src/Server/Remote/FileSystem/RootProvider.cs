@@ -2,6 +2,9 @@ namespace Server.Remote.FileSystem
 {
     using System.Runtime.CompilerServices;
     using ErrorLogging;
+    using IStoreProvider = StoreRoot;
+    using IFolder = IDriveCollection;
+    using RemoteEntry = DriveMaker.DriveEntryInfo;
 
     public sealed class RootProvider : IStoreProvider
     {
@@ -24,7 +27,7 @@ namespace Server.Remote.FileSystem
             get
             {
                 RemoteEntry entry = new RemoteEntry(this.fileSystem.Session);
-                return new DirectoryItem(null, this.fileSystem, this.rootPath, entry);
+                return new Vault.Server.Stores.RemoteFolder(null, this.fileSystem, this.rootPath, entry);
             }
         }
     }

@@ -51,7 +51,7 @@ namespace Vault.Server.Handlers
                     {
                         string msg = "Download @ " + DriveMaker.SizeFormatter.FormatSize(totalbytesread + read) + "...";
                         if (requestContext.Logger != null)
-                            if (sizeToRead % 1024 * 1024 == 0) requestContext.Logger.Log(msg);
+                            if (sizeToRead % (1024 * 1024) == 0) requestContext.Logger.Log(msg);
                         if (sizeToRead >= length) break;
                         if ((read + sizeToRead) > length)
                             read = (int)(length - sizeToRead);

@@ -18,6 +18,7 @@ namespace Vault.Server.Handlers
         {
             var collection = GetParentCollection(requestContext, storeRoot, path);
             var item = GetItem(collection, path);
+            if (item == null) throw new Exceptions.NotFoundException();
 
             context.Response.StatusCode = (int)HttpStatusCode.OK;
             context.Response.StatusDescription = HttpWorkerRequest.GetStatusDescription((int)HttpStatusCode.OK);

@@ -3,6 +3,8 @@ using System.IO;
 using System.Security.Cryptography;
 using Vault.Server.Adapters;
 using Vault.Server.Utilities;
+using StoreEntry = Server.Remote.FileSystem.ItemBase;
+using StoreSettings = Server.Remote.FileSystem.RemoteFileSystem;
 
 namespace Vault.Server.Stores
 {

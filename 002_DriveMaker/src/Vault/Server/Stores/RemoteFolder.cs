@@ -6,6 +6,8 @@ using System.Net.Cache;
 using System.Security.Cryptography;
 using Vault.Server.Adapters;
 using Vault.Server.Exceptions;
+using StoreEntry = Server.Remote.FileSystem.ItemBase;
+using StoreSettings = Server.Remote.FileSystem.RemoteFileSystem;
 
 namespace Vault.Server.Stores
 {
@@ -111,7 +113,7 @@ namespace Vault.Server.Stores
                 f.SetName(name);
                 f.SetType(DriveMaker.DriveEntryInfo.EntryKind.Directory);
                 f.SetPath(ItemPath);
-                Settings.AddFolder(pathName);
+                Settings.AddDirectoryToCache(pathName);
                 return new RemoteFolder(this, Settings, pathName, f);
             }
             else
@@ -133,6 +135,7 @@ namespace Vault.Server.Stores
         {
             var _item = (StoreEntry)item;
             var folderPath = _item.ItemPath;
+            lock (children) children.Remove(_item.Name);
             if (item is RemoteFile)
             {
                 Settings.Logger.Log("Delete file "+folderPath);
@@ -152,9 +155,9 @@ namespace Vault.Server.Stores
             else
             {
                 Settings.Logger.Log("Delete folder "+folderPath);
-                if (!Settings.Connection.DeleteFolder(folderPath))
+                if (!Settings.Connection.RemoveDirectory(folderPath))
                     throw new StorageException("Failed deleting folder: " + folderPath);
-                Settings.RemoveFolder(folderPath);
+                Settings.RemoveDirectoryFromCache(folderPath);
             }
         }
 
@@ -170,7 +173,7 @@ namespace Vault.Server.Stores
             var file = new RemoteFile(this, Settings, pathName, f, Settings.EncryptionEnabled);
             lock (children)
             {
-                children.Add(name, new WeakReference(file));
+                children[name] = new WeakReference(file);
             }
             if (Settings.EncryptionEnabled) Settings.AddFile(pathName + ".fnenc");
             else Settings.AddFile(pathName);
@@ -192,7 +195,7 @@ namespace Vault.Server.Stores
                 var folder = new RemoteFolder(this, Settings, newPathName, f);
                 lock (children)
                 {
-                    children.Add(newName, new WeakReference(folder));
+                    children[newName] = new WeakReference(folder);
                 }
                 return folder;
             }
@@ -211,7 +214,7 @@ namespace Vault.Server.Stores
                 var file = new RemoteFile(this, Settings, newPathName, f, Settings.EncryptionEnabled);
                 lock (children)
                 {
-                    children.Add(newName, new WeakReference(file));
+                    children[newName] = new WeakReference(file);
                 }
                 return file;
             }
@@ -223,7 +226,7 @@ namespace Vault.Server.Stores
             catch { }
         }
         
-        public IDriveItem Rename(IDriveItem source, string newName)
+        public IDriveItem RenameItem(IDriveItem source, string newName)
         {
             var sourceName = "";
             var _source = (StoreEntry)source;
@@ -246,9 +249,9 @@ namespace Vault.Server.Stores
                 var folder = new RemoteFolder(this, Settings, newPathName, f);
                 lock (children)
                 {
-                    children.Add(newName, new WeakReference(folder));
+                    children[newName] = new WeakReference(folder);
                 }
-                Settings.RenameFolder(sourceName, newPathName);
+                Settings.MoveCacheEntry(sourceName, newPathName);
                 return folder;
             }
             else
@@ -276,7 +279,7 @@ namespace Vault.Server.Stores
                 var file = new RemoteFile(this, Settings, newPathName, f, ((RemoteFile)source).IsEncrypted);
                 lock (children)
                 {
-                    children.Add(newName, new WeakReference(file));
+                    children[newName] = new WeakReference(file);
                 }
                 return file;
             }
