@@ -32,7 +32,7 @@ namespace DriveMaker
                 if (!String.IsNullOrEmpty(SecretKey) && UseKey)
                 {
                     s += "1\r\n";
-                    s += KeyProtector.qqqq546704164(SecretKey) + "\r\n";
+                    s += KeyProtector.EncryptString(SecretKey) + "\r\n";
                 }
                 else
                 {
@@ -70,7 +70,7 @@ namespace DriveMaker
 
                         if (!String.IsNullOrEmpty(s) && s == "1" && !String.IsNullOrEmpty(s2))
                         {
-                            info.SecretKey  = KeyProtector.qqqq1150448390(s2);
+                            info.SecretKey  = KeyProtector.DecryptString(s2);
                             // UseKey follows the recovered key, so a key that comes back empty
                             // leaves the key off.
                             info.UseKey = info.SecretKey.Length > 0;

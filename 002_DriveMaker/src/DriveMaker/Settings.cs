@@ -50,13 +50,29 @@ namespace DriveMaker
 
 	public class S3Settings
 	{
-		public string AccessKey = "";
-		public string SecretKey = "";
-		public bool UseHttps = false;
+		public string AccessKeyId = "";
+		public string SecretAccessKey = "";
+		public bool UseSsl = false;
 		public string BucketName = "";
-		public string Region = "";
+		public string AuthRegion = "";
 		public string ServiceUrl;
 		public bool VerifyCertificates;
+		public string StorageType = "";
+		public bool UseV4Signature = true;
+		public bool PreserveFileDate;
+
+		// The names S3Client reads. Its Region is the endpoint selector (StorageType); the
+		// signing region is AuthRegion.
+		public string Region { get { return StorageType; } set { StorageType = value; } }
+		public string AccessKey { get { return AccessKeyId; } set { AccessKeyId = value; } }
+		public string SecretKey { get { return SecretAccessKey; } set { SecretAccessKey = value; } }
+		public bool ServiceSSL { get { return UseSsl; } set { UseSsl = value; } }
+		public string Bucket { get { return BucketName; } set { BucketName = value; } }
+		public string ServiceURL { get { return ServiceUrl; } set { ServiceUrl = value; } }
+		public bool ServicePath { get { return ForcePathStyle; } set { ForcePathStyle = value; } }
+		public bool V4Signing { get { return UseV4Signature; } set { UseV4Signature = value; } }
+		public bool EncryptFiles { get { return ServerSideEncryption; } set { ServerSideEncryption = value; } }
+		public bool Metadata { get { return PreserveFileDate; } set { PreserveFileDate = value; } }
 
 		public S3Settings()
 		{
@@ -66,29 +82,33 @@ namespace DriveMaker
 		public S3Settings Clone()
 		{
 			S3Settings s = new S3Settings();
-			s.AccessKey = AccessKey;
-			s.SecretKey = SecretKey;
-			s.UseHttps = UseHttps;
+			s.AccessKeyId = AccessKeyId;
+			s.SecretAccessKey = SecretAccessKey;
+			s.UseSsl = UseSsl;
 			s.BucketName = BucketName;
-			s.Region = Region;
+			s.AuthRegion = AuthRegion;
 			s.ObjectPrefix = ObjectPrefix;
-			s.PathStyleAddressing = PathStyleAddressing;
-			s.UseServerSideEncryption = UseServerSideEncryption;
+			s.ForcePathStyle = ForcePathStyle;
+			s.ServerSideEncryption = ServerSideEncryption;
 			s.ServiceUrl = ServiceUrl;
 			s.VerifyCertificates = VerifyCertificates;
 			s.StorageClass = StorageClass;
 			s.CreateBucketIfMissing = CreateBucketIfMissing;
+			s.StorageType = StorageType;
+			s.UseV4Signature = UseV4Signature;
+			s.PreserveFileDate = PreserveFileDate;
 			return s;
 		}
 				
 		public string Serialize()
 		{
-			string Text = "S3SETTING|"+AccessKey+"|"+SecretKey+"|"+
-					(UseHttps?"1":"0")+"|"+
-					BucketName+"|"+Region+"|"+ObjectPrefix+"|"+
-					(PathStyleAddressing?"1":"0")+"|"+
-					(UseServerSideEncryption?"1":"0")+"|"+ServiceUrl+"|"+(VerifyCertificates?"1":"0")+"|"+StorageClass+"|"+
+			string Text = "S3SETTING|"+AccessKeyId+"|"+SecretAccessKey+"|"+
+					(UseSsl?"1":"0")+"|"+
+					BucketName+"|"+AuthRegion+"|"+ObjectPrefix+"|"+
+					(ForcePathStyle?"1":"0")+"|"+
+					(ServerSideEncryption?"1":"0")+"|"+ServiceUrl+"|"+(VerifyCertificates?"1":"0")+"|"+StorageClass+"|"+
 					(CreateBucketIfMissing?"1":"0")+"|"+
+					StorageType+"|"+(UseV4Signature?"1":"0")+"|"+(PreserveFileDate?"1":"0")+"|"+
 					"S3SETTING";
 			return Text;
 		}
@@ -102,19 +122,25 @@ namespace DriveMaker
 			{			
 				if (Parts[0]==Parts[Parts.Length-1] && Parts[0] == "S3SETTING")
 				{
-					s.AccessKey = Parts[1];
-					s.SecretKey = Parts[2];
-					s.UseHttps = (Parts[3] == "1");
+					s.AccessKeyId = Parts[1];
+					s.SecretAccessKey = Parts[2];
+					s.UseSsl = (Parts[3] == "1");
 					s.BucketName = Parts[4];
-					s.Region = Parts[5];
+					s.AuthRegion = Parts[5];
 					s.ObjectPrefix = Parts[6];
-					s.PathStyleAddressing = (Parts[7] == "1");
-					s.UseServerSideEncryption = (Parts[8] == "1");
+					s.ForcePathStyle = (Parts[7] == "1");
+					s.ServerSideEncryption = (Parts[8] == "1");
 					s.ServiceUrl = Parts[9];
 					s.VerifyCertificates = (Parts[10] == "1");
 					s.StorageClass = Parts[11];
 					s.CreateBucketIfMissing = (Parts[12] == "1");
-					bInvalid = (s.AccessKey=="" || s.SecretKey=="" || s.BucketName == "");
+					if (Parts.Length>=17)
+					{
+						s.StorageType = Parts[13];
+						s.UseV4Signature = (Parts[14] == "1");
+						s.PreserveFileDate = (Parts[15] == "1");
+					}
+					bInvalid = (s.AccessKeyId=="" || s.SecretAccessKey=="" || s.BucketName == "");
 				}
 			}
 			if (bInvalid)
@@ -122,8 +148,8 @@ namespace DriveMaker
 			return s;
 		}
 		public string ObjectPrefix = "";
-		public bool PathStyleAddressing = true;
-		public bool UseServerSideEncryption = true;
+		public bool ForcePathStyle = true;
+		public bool ServerSideEncryption = true;
 		public string StorageClass = "";
 		public bool CreateBucketIfMissing = true;
 	}

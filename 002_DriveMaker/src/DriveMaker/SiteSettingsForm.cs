@@ -489,7 +489,7 @@ namespace DriveMaker
                             profile.S3Config.UseSsl = this.S3_SSL_CheckBox.Checked;
 
                             profile.S3Config.BucketName = this.S3BucketNameTextBox.Text.Trim();
-                            profile.S3Config.Region = this.S3CompatibleRegionTextbox.Text.Trim();
+                            profile.S3Config.AuthRegion = this.S3CompatibleRegionTextbox.Text.Trim();
                             profile.S3Config.ServiceUrl = this.S3ServiceURLTextbox.Text.Trim();
                             profile.S3Config.UseV4Signature = this.S3UseV4SignatureCheckBox.Checked;
                             profile.S3Config.ForcePathStyle = this.S3ForcePathStyleCheckBox.Checked;
@@ -889,7 +889,7 @@ namespace DriveMaker
                             this.S3_SSL_CheckBox.Checked = this.CurrentProfile.S3Config.UseSsl;
 
                             this.S3BucketNameTextBox.Text = this.CurrentProfile.S3Config.BucketName;
-                            this.S3CompatibleRegionTextbox.Text = this.CurrentProfile.S3Config.Region;
+                            this.S3CompatibleRegionTextbox.Text = this.CurrentProfile.S3Config.AuthRegion;
                             this.S3ServiceURLTextbox.Text = this.CurrentProfile.S3Config.ServiceUrl;
                             this.S3UseV4SignatureCheckBox.Checked = this.CurrentProfile.S3Config.UseV4Signature;
                             this.S3ForcePathStyleCheckBox.Checked = this.CurrentProfile.S3Config.ForcePathStyle;
