@@ -211,7 +211,7 @@ namespace DriveMaker.Tests
             string text = File.ReadAllText(log);
             File.Delete(log);
             Assert.Contains("Error connecting: ", text);
-            Assert.Matches("Error details: .*(refused|Unable to connect)", text);
+            Assert.Matches("(?s)Error details: .*(refused|Unable to connect)", text);
 
             var fs = Store();
             fs.EncryptFiles = true;
