@@ -56,10 +56,15 @@ namespace DriveMaker.Tests
                         else if (f.Modal)
                         {
                             seen.Add(f);
-                            if (onDialog != null)
-                                onDialog(f);
-                            else
-                                f.Close();
+                            // Posted, so that message boxes the dialog opens meet the next tick.
+                            var form = f;
+                            f.BeginInvoke(new Action(() =>
+                            {
+                                if (onDialog != null)
+                                    onDialog(form);
+                                else
+                                    form.Close();
+                            }));
                         }
                     }
                 };

@@ -394,7 +394,7 @@ namespace DriveMaker
                     catch
                     {
                         hasError = true;
-                        MessageBox.Show("Enter a valid max request per second number (1-35)");
+                        MessageBox.Show("Enter a valid max request per second number (1-34)");
                     }
 
                     profile.ConnectAtStartup = this.ConnectAtStartupCheckbox.Checked;
