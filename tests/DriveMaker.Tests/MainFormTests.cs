@@ -125,24 +125,21 @@ namespace DriveMaker.Tests
         }
 
         [Fact]
-        public void PasswordDialogRefusesAWrongPasswordAndCancelEndsTheProgram()
+        public void ProgramStartRefusesAWrongPasswordAndEndsOnCancel()
         {
             FreshAppData();
             SaveAppSettings("open sesame");
-            MainForm form = null;
-            var messages = Run(() =>
+            var main = typeof(MainForm).Assembly.GetType("DriveMaker.Program").GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            bool asked = false;
+            var messages = Run(() => main.Invoke(null, new object[] { new[] { "AppPassword", "wrong" } }), dialog =>
             {
-                form = new MainForm(new string[0]);
-                form.Show();
-                Application.DoEvents();
-            }, dialog =>
-            {
-                Get<TextBox>(dialog, "PasswordTextBox").Text = "wrong";
+                asked = dialog is PasswordForm;
+                Get<TextBox>(dialog, "PasswordTextBox").Text = "still wrong";
                 Call(dialog, "OKButton_Click");
                 Call(dialog, "MyCancelButton_Click");
             });
+            Assert.True(asked);
             Assert.Equal(new[] { "Invalid password" }, messages);
-            Assert.True(form.IsDisposed || !form.Visible);
         }
 
         [Fact]
