@@ -340,7 +340,6 @@ namespace DriveMaker
             this.ProfileListView.Name = "ProfileListView";
             this.ProfileListView.TabIndex = 0;
             this.ProfileListView.View = System.Windows.Forms.View.Details;
-            this.ProfileListView.DoubleClick += new System.EventHandler(this.EditButton_Click);
             this.SiteNameColumnHeader.Text = "Site Name";
             this.SiteNameColumnHeader.Width = 160;
             this.TypeColumnHeader.Text = "Type";
