@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Web;
+using DriveMaker;
 using System.Security.Cryptography;
+using HashHelper = Vault.Server.Utilities.HashHelper;
 
 public sealed class DriveFile : DriveNode, IDriveDocument, IDriveItem
 {

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Web;
+using DriveMaker;
 using System.Collections.Generic;
 using System.Security.Cryptography;
+using StorageException = Vault.Server.Exceptions.StorageException;
 
 public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
 {
@@ -93,7 +95,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
         }
     }
 
-    public IDriveItem GetItem(string name)
+    public IDriveItem GetChild(string name)
     {
         string itemPath = Settings.CombinePath(FullPath, name);
         Settings.Log.Write("Get " + FullPath);
@@ -243,6 +245,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
             }
             Settings.CacheRemoveDirectory(itemToDeletePath);
         }
+        childCache.Remove(baseItem.Name);
     }
 
     public IDriveDocument CreateDocument(string name)
@@ -259,7 +262,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
 
         DriveFile file = new DriveFile(this, Settings, newFilePath, infoObject, Settings.EncryptionEnabled);
 
-        childCache.Add(name, new WeakReference(file));
+        childCache[name] = new WeakReference(file);
         if (Settings.EncryptionEnabled)
         {
             Settings.CacheAddFile(newFilePath + ".fnenc");
@@ -289,7 +292,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
 
             DriveFolder newColl = new DriveFolder(this, Settings, newItemPath, infoObject);
 
-            childCache.Add(destName, new WeakReference(newColl));
+            childCache[destName] = new WeakReference(newColl);
 
             return newColl;
         }
@@ -330,7 +333,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
 
             DriveFile newFile = new DriveFile(this, Settings, newItemPath, infoObject, Settings.EncryptionEnabled);
 
-            childCache.Add(destName, new WeakReference(newFile));
+            childCache[destName] = new WeakReference(newFile);
 
             return newFile;
         }
@@ -379,7 +382,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
 
             DriveFolder newColl = new DriveFolder(this, Settings, newItemPath, infoObject);
 
-            childCache.Add(destName, new WeakReference(newColl));
+            childCache[destName] = new WeakReference(newColl);
 
             Settings.CacheRenameDirectory(oldItemPath, newItemPath);
             return newColl;
@@ -440,7 +443,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
 
         DriveFile newFile = new DriveFile(this, Settings, newItemPath, infoObject2,
                 ((DriveFile)source).IsEncrypted);
-        childCache.Add(destName, new WeakReference(newFile));
+        childCache[destName] = new WeakReference(newFile);
 
         return newFile;
     }

@@ -93,6 +93,8 @@ namespace Server.Remote.FileSystem
             return result;
         }
 
+        protected virtual CachedListing ReadDirectory(string path) { return this.Session.ReadDirectory(path); }
+
         public CachedListing GetListing(string path)
         {
             CachedListing listing = null;
@@ -146,7 +148,7 @@ namespace Server.Remote.FileSystem
                     // The store is read outside the lock, so two callers can fetch the same folder
                     // at once; the ContainsKey check below keeps the first result and drops the
                     // second.
-                    listing = this.Session.ReadDirectory(path);
+                    listing = this.ReadDirectory(path);
                     lock (this.listingCache)
                     {
                         if (!this.listingCache.ContainsKey(key))
@@ -160,7 +162,7 @@ namespace Server.Remote.FileSystem
             }
             else
             {
-                listing = this.Session.ReadDirectory(path);
+                listing = this.ReadDirectory(path);
             }
             return listing;
         }
