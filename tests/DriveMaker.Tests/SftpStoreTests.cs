@@ -77,11 +77,12 @@ namespace DriveMaker.Tests
             {
                 sshd.Kill();
                 sshd.WaitForExit();
+                Directory.Delete(ownDir, true);
             }
         }
     }
 
-    public class SftpStoreTests : IClassFixture<SftpServerFixture>
+    public class SftpStoreTests : IClassFixture<SftpServerFixture>, IDisposable
     {
         readonly SftpServerFixture server;
         readonly string folder;
@@ -90,6 +91,11 @@ namespace DriveMaker.Tests
         {
             this.server = server;
             folder = server.NewFolder();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
         }
 
         /// <summary>The store of an SFTP profile for this test's folder; a data password turns encryption on.</summary>
