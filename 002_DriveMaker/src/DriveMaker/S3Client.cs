@@ -5,6 +5,7 @@ using Amazon.S3.Model;
 using Amazon.S3;
 using Amazon.Runtime.SharedInterfaces;
 using System.Net;
+using IChunkWriter = Host.Server.Storage.Remote.IChunkWriter;
 
 namespace DriveMaker
 {
@@ -197,13 +198,13 @@ namespace DriveMaker
         public Stream WriteStream(IChunkWriter project, string path, Stream stream, long filesize, DateTime dt)
         {
             if (Client == null) { throw new Exception("Client is disconnected"); }
+            path = path.Replace('\\', '/');
+            if (path.StartsWith("/"))
+            {
+                path = path.Substring(1);
+            }
             if (stream != Stream.Null)
             {
-                path = path.Replace('\\', '/');
-                if (path.StartsWith("/"))
-                {
-                    path = path.Substring(1);
-                }
 
                 bool complete = false;
 
@@ -893,8 +894,9 @@ namespace DriveMaker
                                 entry.SetType(DriveEntryInfo.EntryKind.Directory);
                                 entry.SetName(rname2);
                                 // Path
-                                string p = "";
-                                // rname2 holds backslashes only, never '/', so the path stays "".
+                                // The folder lies in the listed prefix, taken without its trailing
+                                // '/'; rname2 itself holds backslashes only, never '/'.
+                                string p = path.TrimEnd('/');
                                 if (rname2.LastIndexOf('/') >= 0)
                                 {
                                     p = rname2.Substring(0, rname2.LastIndexOf('/'));

@@ -308,7 +308,7 @@ namespace Host.Server.Storage.Remote
                 try
                 {
                     string actualFilename = ItemPath + ".fnenc";
-                    s3.WriteContent(this, actualFilename, stream, length, ModificationDate);
+                    s3.WriteStream(this, actualFilename, stream, length, modificationDate);
                     Provider.ReleaseClient(s3);
                 }
                 catch (Exception)
@@ -323,7 +323,7 @@ namespace Host.Server.Storage.Remote
                 try
                 {
                     string actualFilename = ItemPath;
-                    s3.WriteContent(this, actualFilename, stream, length, ModificationDate);
+                    s3.WriteStream(this, actualFilename, stream, length, modificationDate);
                     Provider.ReleaseClient(s3);
                 }
                 catch (Exception)
