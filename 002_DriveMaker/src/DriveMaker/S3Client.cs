@@ -6,6 +6,7 @@ using Amazon.S3;
 using Amazon.Runtime.SharedInterfaces;
 using System.Net;
 using IChunkWriter = Host.Server.Storage.Remote.IChunkWriter;
+using StorageHost = DriveMaker.S3Client;
 
 namespace DriveMaker
 {
