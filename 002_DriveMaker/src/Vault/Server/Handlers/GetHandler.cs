@@ -63,7 +63,6 @@ namespace Vault.Server.Handlers
                     }
                     requestContext.Logger?.Log("Download finished");
                 }
-                context.Response.StatusCode = (int)HttpStatusCode.OK;
             }
             catch
             {
