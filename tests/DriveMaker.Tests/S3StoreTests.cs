@@ -262,7 +262,7 @@ namespace DriveMaker.Tests
         [Fact]
         public void Head_answers_200_with_the_objects_last_modified()
         {
-            StorageProvider provider = Connected(Profile(preserveFileDate: true));
+            StorageProvider provider = Connected(Profile());
             DateTime before = DateTime.UtcNow.AddSeconds(-2);
             Put(provider, prefix + "/dated.txt", new byte[] { 1, 2, 3 });
             DateTime after = DateTime.UtcNow.AddSeconds(2);
@@ -298,19 +298,19 @@ namespace DriveMaker.Tests
             Assert.Equal(new[] { "deep", "marker" },
                 listing.Where(e => e.Kind == DriveEntryInfo.EntryKind.Directory).Select(e => e.Filename).OrderBy(n => n));
             Assert.Equal(date, listing.Single(e => e.Filename == "dated.bin").FileDateTime);
-            Assert.InRange(listing.Single(e => e.Filename == "a.txt").FileDateTime, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+            Assert.InRange(listing.Single(e => e.Filename == "a.txt").FileDateTime.ToUniversalTime(), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
 
             Assert.Equal(new[] { "/" + prefix + "/deep/c.txt", "/" + prefix + "/deep/er" },
                 provider.Client.GetDirectory(prefix + "/deep/").Select(e => e.FullName).OrderBy(n => n, StringComparer.Ordinal));
         }
 
         [Fact]
-        public void Listing_without_preserve_file_date_sets_no_file_date()
+        public void Listing_without_preserve_file_date_gives_the_objects_own_date()
         {
             StorageProvider provider = Connected(Profile(preserveFileDate: false));
-            Write(provider, "/" + prefix + "/dated.bin", new byte[] { 4 }, DateTime.UtcNow);
+            Write(provider, "/" + prefix + "/dated.bin", new byte[] { 4 }, new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc));
 
-            Assert.Equal(DateTime.MinValue, provider.Client.GetDirectory(prefix).Single().FileDateTime);
+            Assert.InRange(provider.Client.GetDirectory(prefix).Single().FileDateTime.ToUniversalTime(), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
         }
     }
 }

@@ -857,7 +857,8 @@ namespace DriveMaker
                             // Size
                             entry.SetSize(obj.Size);
 
-                            // Date
+                            // Date: the object's own, replaced by the stored file date when Metadata is on
+                            entry.SetDate(obj.LastModified);
                             if (Settings.Metadata)
                             {
                                 bool set_date = false;
