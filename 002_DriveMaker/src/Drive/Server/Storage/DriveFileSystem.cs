@@ -1,6 +1,10 @@
 using DriveMaker;
+using DriveSession = Host.Server.Storage.Remote.StorageProvider;
+using FileSystemBase = StoreRoot;
+using IDriveResource = IDriveCollection;
 namespace Drive.Server.Storage
 {
+	using DriveFolder = Host.Server.Storage.Remote.DriveFolder;
 	public sealed class DriveFileSystem : FileSystemBase
 	{
 		private DriveSession settings = null;
@@ -20,7 +24,7 @@ namespace Drive.Server.Storage
 		{
 			get
 			{
-				var g = new DriveMaker.FileEntry(this.settings.Client);
+				var g = new DriveMaker.DriveEntryInfo(this.settings.Client);
 				return new DriveFolder(null, settings, this.rootPath, g);
 			}
 		}
