@@ -1,4 +1,8 @@
 using DriveMaker;
+using DriveSession = Host.Server.Storage.Remote.StorageProvider;
+using DriveFolder = Host.Server.Storage.Remote.DriveFolder;
+using FileSystemBase = StoreRoot;
+using IDriveResource = IDriveCollection;
 namespace Drive.Server.Storage
 {
 	public sealed class DriveFileSystem : FileSystemBase
@@ -20,7 +24,7 @@ namespace Drive.Server.Storage
 		{
 			get
 			{
-				var g = new DriveMaker.FileEntry(this.settings.Client);
+				var g = new DriveMaker.DriveEntryInfo(this.settings.Client);
 				return new DriveFolder(null, settings, this.rootPath, g);
 			}
 		}
