@@ -101,7 +101,7 @@ namespace DriveMaker
                     item.SubItems.Add(profile.Type == SiteProfile.ServerType.Ftp && profile.UseFtps ? "FTPS" : profile.Type.ToString().ToUpper());
                     item.SubItems.Add(profile.ServerAddress);
                     item.SubItems.Add(profile.DriveLetter);
-                    item.SubItems.Add("");
+                    item.SubItems.Add(IsConnected(profile) ? "Connected" : "");
                     ProfileListView.Items.Add(item);
                 }
             }

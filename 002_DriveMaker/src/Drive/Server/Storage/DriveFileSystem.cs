@@ -1,10 +1,10 @@
 using DriveMaker;
 using DriveSession = Host.Server.Storage.Remote.StorageProvider;
-using DriveFolder = Host.Server.Storage.Remote.DriveFolder;
 using FileSystemBase = StoreRoot;
 using IDriveResource = IDriveCollection;
 namespace Drive.Server.Storage
 {
+	using DriveFolder = Host.Server.Storage.Remote.DriveFolder;
 	public sealed class DriveFileSystem : FileSystemBase
 	{
 		private DriveSession settings = null;
