@@ -1,0 +1,185 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Host.Server.Storage.Remote;
+using Server.Remote.FileSystem;
+using Xunit;
+using static DriveMaker.Tests.FormDriver;
+
+namespace DriveMaker.Tests
+{
+    static class Syncing
+    {
+        /// <summary>A local folder holding the given "path=text" files.</summary>
+        public static string Source(params string[] files)
+        {
+            string dir = Connecting.TempDir();
+            foreach (string file in files)
+            {
+                string path = Path.Combine(dir, file.Split('=')[0]);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, file.Split('=')[1]);
+            }
+            return dir;
+        }
+
+        public static SyncFolderPair Pair(string source, string target)
+        {
+            return new SyncFolderPair() { m_SourceFolder = source, m_TargetFolder = target };
+        }
+
+        public static System.Threading.Timer SyncTimer(MainForm form)
+        {
+            object connection = Get<IDictionary>(form, "connections").Values.Cast<object>().Single();
+            return (System.Threading.Timer)connection.GetType().GetField("SyncTimer").GetValue(connection);
+        }
+    }
+
+    [Collection("ftp")]
+    public class FtpSyncTests
+    {
+        [Theory]
+        [InlineData(@"U:\dir\sub", "/dir/sub")]
+        [InlineData(@"u:\dir\sub\", "/dir/sub")]
+        [InlineData(@"U:\", "")]
+        public void ADriveFolderIsTheSamePathOnTheRemote(string target, string remote)
+        {
+            Assert.Equal(remote, FolderSync.ToRemotePath(target));
+        }
+
+        [Fact]
+        public void RunSyncUploadsNewAndResizedFilesUnderTheBaseFolderAndDeletesOnlyWhenAsked()
+        {
+            RemoteFileSystem ftp = Connecting.Ftp();
+            string target = "/b" + Guid.NewGuid().ToString("N");
+            Assert.True(ftp.Session.CreateDirectory(target));
+            Assert.True(ftp.Session.CreateDirectory(target + "/dir"));
+            Assert.True(ftp.Session.CreateDirectory(target + "/dir/sub"));
+            Connecting.FtpWrite(ftp, target + "/dir/sub/a.txt", "999");
+            Connecting.FtpWrite(ftp, target + "/dir/sub/same.txt", "zz");
+            Connecting.FtpWrite(ftp, target + "/dir/sub/old.txt", "x");
+
+            string source = Syncing.Source("a.txt=1", "same.txt=yy", "deep/b.txt=22");
+            string log = Path.Combine(Connecting.TempDir(), "site.log");
+            SiteProfile profile = Connecting.FtpProfile("U", "ftp://127.0.0.1" + target);
+            profile.LogFilePath = log;
+            // The first pair fails (no such source) and the second still runs.
+            profile.SyncFolders = new[] { Syncing.Pair(source + "-missing", @"U:\gone"), Syncing.Pair(source, @"U:\dir\sub") };
+
+            MainForm form = null;
+            var messages = Run(() =>
+            {
+                form = Connecting.Form(profile);
+                Connecting.Click(form, 0, "EditButton_Click");
+            }, dialog => Call(dialog, "RunSyncButton_Click"));
+            Assert.Empty(messages);
+
+            Assert.Equal("1", Connecting.FtpRead(ftp, target + "/dir/sub/a.txt"));
+            Assert.Equal("22", Connecting.FtpRead(ftp, target + "/dir/sub/deep/b.txt"));
+            // Same size counts as unchanged.
+            Assert.Equal("zz", Connecting.FtpRead(ftp, target + "/dir/sub/same.txt"));
+            Assert.Equal("x", Connecting.FtpRead(ftp, target + "/dir/sub/old.txt"));
+            Assert.Contains("Sync of " + source + "-missing to U:\\gone failed", File.ReadAllText(log));
+
+            form.Profiles[0].SyncPropagateDeletions = true;
+            Run(() => Connecting.Invoke(form, "RunSync", form.Profiles[0]));
+            Assert.Throws<System.Net.WebException>(() => ftp.Session.GetFileSize(target + "/dir/sub/old.txt"));
+            Assert.Equal("22", Connecting.FtpRead(ftp, target + "/dir/sub/deep/b.txt"));
+        }
+    }
+
+    [Collection("s3")]
+    public class S3SyncTests
+    {
+        private readonly S3ServerFixture s3;
+
+        public S3SyncTests(S3ServerFixture s3)
+        {
+            this.s3 = s3;
+        }
+
+        [Fact]
+        public void SyncOnConnectionUploadsToTheBucketAndPropagatesDeletions()
+        {
+            var profile = new SiteProfile();
+            profile.Type = SiteProfile.ServerType.S3;
+            profile.S3Config = new S3Settings
+            {
+                StorageType = "s3compatible", ServiceUrl = S3ServerFixture.Url, AuthRegion = "us-east-1", ForcePathStyle = true,
+                UseV4Signature = true, BucketName = S3ServerFixture.Bucket, AccessKeyId = s3.AccessKey,
+                SecretAccessKey = KeyProtector.Protect(s3.SecretKey), StorageClass = "STANDARD",
+            };
+            profile.DriveLetter = @"V:\";
+            profile.InternalPort = Connecting.FreePort();
+            profile.OpenFileExplorer = false;
+            profile.RunSyncUponConnection = true;
+            profile.SyncPropagateDeletions = true;
+            string prefix = "s" + Guid.NewGuid().ToString("N");
+            profile.SyncFolders = new[] { Syncing.Pair(Syncing.Source("a.txt=abc", "sub/b.txt=de"), @"V:\" + prefix) };
+
+            StorageProvider provider = StorageProvider.FromProfile(profile);
+            Assert.True(provider.Connect());
+            byte[] stale = { 1 };
+            provider.Client.WriteStream(null, prefix + "/stale.txt", new MemoryStream(stale), 1, DateTime.Now);
+
+            var messages = Run(() =>
+            {
+                MainForm form = Connecting.Form(profile);
+                Connecting.Click(form, 0, "ConnectButton_Click");
+                Connecting.Click(form, 0, "DisconnectButton_Click");
+            });
+            Assert.Empty(messages);
+
+            DirectoryListing top = provider.Client.GetDirectory(prefix);
+            Assert.Equal(new[] { "a.txt=3" }, top.GetFiles().Select(f => f.Filename + "=" + f.Size).ToArray());
+            Assert.Equal(new[] { "b.txt=2" }, provider.Client.GetDirectory(prefix + "/sub").GetFiles().Select(f => f.Filename + "=" + f.Size).ToArray());
+        }
+    }
+
+    public class SftpSyncTests
+    {
+        [Fact]
+        public void RepeatSyncUploadsWhileConnectedAndStopsOnDisconnect()
+        {
+            // The SFTP server is local, so its files are read here directly.
+            string remote = Connecting.TempDir();
+            Process.Start("chmod", "777 " + remote).WaitForExit();
+            string source = Syncing.Source("a.txt=abc");
+
+            var profile = new SiteProfile();
+            profile.Type = SiteProfile.ServerType.Sftp;
+            profile.ServerAddress = "127.0.0.1" + remote;
+            profile.Port = 2222;
+            profile.UserName = "drivesftp";
+            profile.Password = "drivepass";
+            profile.DriveLetter = @"W:\";
+            profile.InternalPort = Connecting.FreePort();
+            profile.OpenFileExplorer = false;
+            profile.RepeatSync = true;
+            profile.RepeatSyncMinutes = 1;
+            profile.SyncFolders = new[] { Syncing.Pair(source, @"W:\up\load") };
+
+            System.Threading.Timer timer = null;
+            bool uploadedBeforeTimer = true;
+            Run(() =>
+            {
+                MainForm form = Connecting.Form(profile);
+                Connecting.Click(form, 0, "ConnectButton_Click");
+                timer = Syncing.SyncTimer(form);
+                uploadedBeforeTimer = File.Exists(Path.Combine(remote, "up/load/a.txt"));
+                // Lets the minute pass at once.
+                timer.Change(TimeSpan.Zero, TimeSpan.FromMinutes(1));
+                for (int i = 0; i < 100 && !File.Exists(Path.Combine(remote, "up/load/a.txt")); i++)
+                    Thread.Sleep(100);
+                Connecting.Click(form, 0, "DisconnectButton_Click");
+            });
+            Assert.False(uploadedBeforeTimer);
+            Assert.Equal("abc", File.ReadAllText(Path.Combine(remote, "up/load/a.txt")));
+            Assert.Throws<ObjectDisposedException>(() => timer.Change(TimeSpan.Zero, TimeSpan.FromMinutes(1)));
+        }
+    }
+}
