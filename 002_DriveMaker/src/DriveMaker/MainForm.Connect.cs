@@ -220,7 +220,8 @@ namespace DriveMaker
 
         /// <summary>
         /// Sets the WebClient service's file size limit through the DriveMakerAssistant beside
-        /// this program, and waits for it.
+        /// this program, and waits for it: up to a minute, the time its service stop and start
+        /// may take.
         /// </summary>
         private static void RunAssistant(long maxFileSize)
         {
@@ -229,7 +230,7 @@ namespace DriveMaker
             startInfo.UseShellExecute = false;
             startInfo.CreateNoWindow = true;
             using (Process process = Process.Start(startInfo))
-                process.WaitForExit();
+                process.WaitForExit(60000);
         }
 
         /// <summary>
