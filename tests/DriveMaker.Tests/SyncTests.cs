@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -140,14 +139,20 @@ namespace DriveMaker.Tests
         }
     }
 
-    public class SftpSyncTests
+    public class SftpSyncTests : IClassFixture<SftpServerFixture>
     {
+        private readonly SftpServerFixture server;
+
+        public SftpSyncTests(SftpServerFixture server)
+        {
+            this.server = server;
+        }
+
         [Fact]
         public void RepeatSyncUploadsWhileConnectedAndStopsOnDisconnect()
         {
             // The SFTP server is local, so its files are read here directly.
-            string remote = Connecting.TempDir();
-            Process.Start("chmod", "777 " + remote).WaitForExit();
+            string remote = server.NewFolder();
             string source = Syncing.Source("a.txt=abc");
 
             var profile = new SiteProfile();
