@@ -2,7 +2,7 @@
 # Starts or stops the local servers the tests and the program talk to, all on 127.0.0.1:
 #   FTP  2121  pyftpdlib, user drive / drivepass, root $DIR/ftp
 #   SFTP 2222  sshd with internal-sftp, user drivesftp / drivepass or the RSA key $DIR/sftp_key (PEM)
-#   S3   5055  moto_server
+#   S3   5055  moto_server (through s3server.py, which checks signatures as S3 does), bucket drivebucket
 # Usage: servers.sh start|stop. State, logs and keys live in DIR; start leaves running servers alone.
 # Needs root (for the drivesftp user) and Debian's python3-pyftpdlib and openssh-server.
 set -u
@@ -71,7 +71,9 @@ start)
     rc=0
     launch ftp 2121 /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -w -d "$DIR/ftp" -u drive -P drivepass || rc=1
     setup_sftp && launch sftp 2222 /usr/sbin/sshd -D -e -f "$DIR/sshd_config" || rc=1
-    launch s3 5055 moto_server -H 127.0.0.1 -p 5055 || rc=1
+    launch s3 5055 python3 "$(dirname "$0")/s3server.py" -H 127.0.0.1 -p 5055 || rc=1
+    # A bucket to try profiles with; moto checks no credentials until a test turns that on.
+    curl -s -o /dev/null -X PUT http://127.0.0.1:5055/drivebucket || true
     exit $rc
     ;;
 stop)

@@ -11,9 +11,15 @@ namespace DriveMaker.Tests
         static int RunCheck(params string[] args)
         {
             var exe = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "DriveMakerAssistant.exe");
-            var p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args)) { UseShellExecute = false });
-            p.WaitForExit();
-            return p.ExitCode;
+            // Mono 6.8 now and then deadlocks a process in its own exit; such a run is killed and
+            // made again.
+            for (int attempt = 0; ; attempt++)
+            {
+                var p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args)) { UseShellExecute = false });
+                if (p.WaitForExit(30000) || attempt == 2)
+                    return p.ExitCode;
+                p.Kill();
+            }
         }
 
         static object Stored()

@@ -14,6 +14,8 @@ using Xunit;
 
 namespace DriveMaker.Tests
 {
+    using DriveFolder = Host.Server.Storage.Remote.DriveFolder;
+
     /// <summary>
     /// The S3 replacement (moto on 127.0.0.1:5055, started through s3server.py when nothing listens
     /// there yet) with signatures checked: an IAM user with a fresh access key and the bucket are
@@ -30,7 +32,7 @@ namespace DriveMaker.Tests
         {
             if (!Listening(5055))
             {
-                string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../s3server.py");
+                string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/s3server.py");
                 process = Process.Start(new ProcessStartInfo("python3", script + " -H 127.0.0.1 -p 5055")
                 { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
                 process.BeginErrorReadLine();
