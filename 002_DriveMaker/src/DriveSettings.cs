@@ -56,21 +56,8 @@ public class DriveSettings : RemoteFileSystem
         bool result = false;
         int slash = Host.IndexOf('/');
         PathMapper = new PathMapper(slash < 0 ? "" : Host.Substring(slash));
-        if (EncryptFiles)
-        {
-            if (!String.IsNullOrEmpty(EncryptionPassword))
-            {
-                Cipher = new CipherOptions(EncryptionPassword, null, 0, 0, -1, null, null, 1, System.Security.Cryptography.PaddingMode.None);
-                byte[] passwordBytes = System.Text.Encoding.Unicode.GetBytes(EncryptionPassword);
-                Array.Copy(passwordBytes, KeyPrefix, Math.Min(4, passwordBytes.Length));
-            }
-            else
-            {
-                EncryptFiles = false;
-                Log.Write("Error: no data password entered!");
-                return false;
-            }
-        }
+        if (!PrepareCipher())
+            return false;
         try
         {
             List<AuthenticationMethod> methods = new List<AuthenticationMethod>();

@@ -47,26 +47,7 @@ namespace Server.Remote.FileSystem
             this.Session.Port = this.Port;
             this.Session.EnableSsl = this.UseSecureConnection;
             this.Session.UsePassive = this.PassiveMode;
-            bool flag = false;
-            if (this.EncryptFiles)
-            {
-                if ((this.EncryptionPassword != null) && (this.EncryptionPassword.Length > 0))
-                {
-                    // The cipher is built only when a non-empty data password exists; the
-                    // remaining arguments are passed as fixed values.
-                    this.Cipher = new CipherOptions(this.EncryptionPassword, null, 0, 0, -1, null, null, 1, System.Security.Cryptography.PaddingMode.None);
-                    byte[] passwordBytes = System.Text.Encoding.Unicode.GetBytes(this.EncryptionPassword);
-                    // Copies at most the first 4 bytes of the UTF-16 password into KeyPrefix; a
-                    // one-character password fills 2 bytes and leaves the other 2 at zero.
-                    System.Array.Copy(passwordBytes, this.KeyPrefix, System.Math.Min(4, passwordBytes.Length));
-                }
-                else
-                {
-                    flag = true;
-                    this.EncryptFiles = false;
-                    this.Log.Write("Error: no data password entered!");
-                }
-            }
+            bool flag = !this.PrepareCipher();
             if (!flag)
             {
                 // The probe uses a 15-second timeout and the earlier value is restored afterwards
@@ -88,6 +69,35 @@ namespace Server.Remote.FileSystem
                 }
                 catch
                 {
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Builds the data cipher when EncryptFiles is set; false when the data password is
+        /// missing, which turns encryption off and logs an error.
+        /// </summary>
+        protected bool PrepareCipher()
+        {
+            bool result = true;
+            if (this.EncryptFiles)
+            {
+                if ((this.EncryptionPassword != null) && (this.EncryptionPassword.Length > 0))
+                {
+                    // The cipher is built only when a non-empty data password exists; the
+                    // remaining arguments are passed as fixed values.
+                    this.Cipher = new CipherOptions(this.EncryptionPassword, null, 0, 0, -1, null, null, 1, System.Security.Cryptography.PaddingMode.None);
+                    byte[] passwordBytes = System.Text.Encoding.Unicode.GetBytes(this.EncryptionPassword);
+                    // Copies at most the first 4 bytes of the UTF-16 password into KeyPrefix; a
+                    // one-character password fills 2 bytes and leaves the other 2 at zero.
+                    System.Array.Copy(passwordBytes, this.KeyPrefix, System.Math.Min(4, passwordBytes.Length));
+                }
+                else
+                {
+                    result = false;
+                    this.EncryptFiles = false;
+                    this.Log.Write("Error: no data password entered!");
                 }
             }
             return result;

@@ -42,21 +42,8 @@ namespace Host.Server.Storage.Remote
         /// </summary>
         public new bool Connect()
         {
-            if (EncryptFiles)
-            {
-                if (!String.IsNullOrEmpty(EncryptionPassword))
-                {
-                    Cipher = new CipherOptions(EncryptionPassword, null, 0, 0, -1, null, null, 1, System.Security.Cryptography.PaddingMode.None);
-                    byte[] passwordBytes = System.Text.Encoding.Unicode.GetBytes(EncryptionPassword);
-                    Array.Copy(passwordBytes, KeyPrefix, Math.Min(4, passwordBytes.Length));
-                }
-                else
-                {
-                    EncryptFiles = false;
-                    Log.Write("Error: no data password entered!");
-                    return false;
-                }
-            }
+            if (!PrepareCipher())
+                return false;
             return Client.Connect();
         }
 
