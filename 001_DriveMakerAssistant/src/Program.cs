@@ -39,10 +39,10 @@ namespace DriveMakerAssistant
                             // size is 0.
                             if (value != num2)
                             {
-                                flag = true;
                                 // Sizes above int.MaxValue wrap to a negative int here but keep
                                 // the same 32 bits in the DWORD.
                                 key.SetValue("FileSizeLimitInBytes", (int)num2, Microsoft.Win32.RegistryValueKind.DWord);
+                                flag = true;
                             }
                         }
                         catch (Exception)
