@@ -260,8 +260,8 @@ namespace DriveMaker
         }
 
         /// <summary>
-        /// Reads the first line the URL answers with, through the given proxy when useProxy is
-        /// set. Any failure returns false.
+        /// Reads the first line the URL answers with; Register asks without a proxy. Any failure
+        /// returns false.
         /// </summary>
         public static bool TryDownloadFirstLine(string url, bool useProxy, string proxyAddress, string proxyUser,
                                                 string proxyPassword, string proxyDomain, out string firstLine)
@@ -270,15 +270,8 @@ namespace DriveMaker
             try
             {
                 using (WebClient client = new WebClient())
-                {
-                    if (useProxy)
-                    {
-                        client.Proxy = new WebProxy(proxyAddress);
-                        client.Proxy.Credentials = new NetworkCredential(proxyUser, proxyPassword, proxyDomain);
-                    }
-                    using (StreamReader reader = new StreamReader(client.OpenRead(url)))
-                        firstLine = reader.ReadLine() ?? "";
-                }
+                using (StreamReader reader = new StreamReader(client.OpenRead(url)))
+                    firstLine = reader.ReadLine() ?? "";
                 return true;
             }
             catch
