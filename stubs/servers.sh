@@ -1,10 +1,13 @@
 #!/bin/bash
 # Starts or stops the local servers the tests and the program talk to, all on 127.0.0.1:
 #   FTP  2121  pyftpdlib, user drive / drivepass, root $DIR/ftp
+#   FTPS 2990  pyftpdlib with explicit TLS (ftpsserver.py), same user and root, certificate
+#              $DIR/ftps.crt for 127.0.0.1, added to Mono's machine trust store
 #   SFTP 2222  sshd with internal-sftp, user drivesftp / drivepass or the RSA key $DIR/sftp_key (PEM)
 #   S3   5055  moto_server (through s3server.py, which checks signatures as S3 does), bucket drivebucket
 # Usage: servers.sh start|stop. State, logs and keys live in DIR; start leaves running servers alone.
-# Needs root (for the drivesftp user) and Debian's python3-pyftpdlib and openssh-server.
+# Needs root (for the drivesftp user and Mono's trust store) and Debian's python3-pyftpdlib,
+# python3-openssl, openssl and openssh-server.
 set -u
 DIR=${DRIVEMAKER_SERVERS_DIR:-/tmp/drivemaker-servers}
 
@@ -55,6 +58,18 @@ ForceCommand internal-sftp
 EOF
 }
 
+# The FTPS certificate is made once per DIR, for the address clients use (127.0.0.1, as the
+# IP name and the CN), and trusted for Mono as a user installs a server's certificate: cert-sync
+# adds it to Mono's machine store (its old and BTLS parts). The O= part keeps the subject apart
+# from certificates of earlier DIRs, whose store entries would otherwise share one file name.
+setup_ftps() {
+    if [ ! -f "$DIR/ftps.crt" ]; then
+        openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/O=DriveMaker test $(date +%s%N)/CN=127.0.0.1" \
+            -addext subjectAltName=IP:127.0.0.1 -keyout "$DIR/ftps.key" -out "$DIR/ftps.crt" 2>/dev/null || return 1
+    fi
+    cert-sync --quiet "$DIR/ftps.crt" >/dev/null
+}
+
 stop_one() {
     local name=$1 i
     if running "$name"; then
@@ -70,6 +85,8 @@ start)
     mkdir -p "$DIR/ftp"
     rc=0
     launch ftp 2121 /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -w -d "$DIR/ftp" -u drive -P drivepass || rc=1
+    setup_ftps && launch ftps 2990 /usr/bin/python3 "$(dirname "$0")/ftpsserver.py" 127.0.0.1 2990 "$DIR/ftp" \
+        drive drivepass "$DIR/ftps.crt" "$DIR/ftps.key" || rc=1
     setup_sftp && launch sftp 2222 /usr/sbin/sshd -D -e -f "$DIR/sshd_config" || rc=1
     launch s3 5055 python3 "$(dirname "$0")/s3server.py" -H 127.0.0.1 -p 5055 || rc=1
     # A bucket to try profiles with; moto checks no credentials until a test turns that on.
@@ -77,7 +94,7 @@ start)
     exit $rc
     ;;
 stop)
-    for name in ftp sftp s3; do stop_one "$name"; done
+    for name in ftp ftps sftp s3; do stop_one "$name"; done
     ;;
 *)
     echo "usage: $0 start|stop" >&2

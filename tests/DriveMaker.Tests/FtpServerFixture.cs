@@ -14,6 +14,9 @@ namespace DriveMaker.Tests
     public class FtpServerFixture : IDisposable
     {
         public const int Port = 2121;
+        // The FTPS server (explicit TLS, same user) that stubs/servers.sh starts, with a certificate
+        // for 127.0.0.1 that it makes trusted for Mono; nothing here starts it.
+        public const int FtpsPort = 2990;
         private readonly Process process;
         private readonly string folder;
 

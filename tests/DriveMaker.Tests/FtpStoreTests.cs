@@ -101,6 +101,36 @@ namespace DriveMaker.Tests
         }
 
         [Fact]
+        public void GetReturnsTheFileStoredOverFtps()
+        {
+            var fs = Store(port: FtpServerFixture.FtpsPort);
+            fs.UseSecureConnection = true;
+            Assert.True(fs.Connect());
+            string folder = NewFolder(fs);
+            byte[] data = Random(300001, 3);
+            Upload(fs, folder + "/tls.bin", data);
+
+            byte[] body;
+            var response = Request(fs, "GET", folder + "/tls.bin", out body);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.True(data.SequenceEqual(body));
+        }
+
+        [Fact]
+        public void FtpsRefusesACertificateForAnotherName()
+        {
+            string log = Path.GetTempFileName();
+            var fs = Store(port: FtpServerFixture.FtpsPort);
+            fs.Host = "ftp://localhost";
+            fs.UseSecureConnection = true;
+            fs.Log = new SiteLogger(log);
+            Assert.False(fs.Connect());
+            string text = File.ReadAllText(log);
+            File.Delete(log);
+            Assert.Contains("Error connecting: Authentication failed", text);
+        }
+
+        [Fact]
         public void GetReturnsABinaryFileOver4MBInASubfolder()
         {
             var fs = Connected();
