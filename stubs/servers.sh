@@ -2,7 +2,7 @@
 # Starts or stops the local servers the tests and the program talk to, all on 127.0.0.1:
 #   FTP  2121  pyftpdlib, user drive / drivepass, root $DIR/ftp
 #   FTPS 2990  pyftpdlib with explicit TLS (ftpsserver.py), same user and root, certificate
-#              $DIR/ftps.crt for 127.0.0.1, added to Mono's machine trust store
+#              $DIR/ftps.crt for 127.0.0.1, trusted in Mono's machine store
 #   SFTP 2222  sshd with internal-sftp, user drivesftp / drivepass or the RSA key $DIR/sftp_key (PEM)
 #   S3   5055  moto_server (through s3server.py, which checks signatures as S3 does), bucket drivebucket
 # Usage: servers.sh start|stop. State, logs and keys live in DIR; start leaves running servers alone.
@@ -59,15 +59,18 @@ EOF
 }
 
 # The FTPS certificate is made once per DIR, for the address clients use (127.0.0.1, as the
-# IP name and the CN), and trusted for Mono as a user installs a server's certificate: cert-sync
-# adds it to Mono's machine store (its old and BTLS parts). The O= part keeps the subject apart
-# from certificates of earlier DIRs, whose store entries would otherwise share one file name.
+# IP name and the CN), and trusted for Mono as Debian's own CA update does it (ca-certificates-mono's
+# hook): cert-sync fills Mono's machine store (its old and BTLS parts) from a bundle, here the
+# system's CA bundle plus this certificate. cert-sync also drops what the bundle lacks, so it is
+# never given the certificate alone. The O= part keeps the subject apart from certificates of
+# earlier DIRs, whose store entries would otherwise share one file name.
 setup_ftps() {
     if [ ! -f "$DIR/ftps.crt" ]; then
         openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/O=DriveMaker test $(date +%s%N)/CN=127.0.0.1" \
             -addext subjectAltName=IP:127.0.0.1 -keyout "$DIR/ftps.key" -out "$DIR/ftps.crt" 2>/dev/null || return 1
     fi
-    cert-sync --quiet "$DIR/ftps.crt" >/dev/null
+    cat /etc/ssl/certs/ca-certificates.crt "$DIR/ftps.crt" >"$DIR/ca-bundle.crt" || return 1
+    cert-sync --quiet "$DIR/ca-bundle.crt" >/dev/null
 }
 
 stop_one() {
