@@ -129,6 +129,11 @@ namespace DriveMaker.Tests
         {
             FreshAppData();
             SaveAppSettings("open sesame");
+            // Stale request and response files of this user are deleted at start; others stay.
+            string stem = Path.Combine(MainForm.DataFolder, Environment.UserName + "." + Environment.UserDomainName);
+            File.WriteAllText(stem + ".1.request", "");
+            File.WriteAllText(stem + ".1.response", "");
+            File.WriteAllText(stem + ".1.other", "");
             var main = typeof(MainForm).Assembly.GetType("DriveMaker.Program").GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
             bool asked = false;
             var messages = Run(() => main.Invoke(null, new object[] { new[] { "AppPassword", "wrong" } }), dialog =>
@@ -140,6 +145,9 @@ namespace DriveMaker.Tests
             });
             Assert.True(asked);
             Assert.Equal(new[] { "Invalid password" }, messages);
+            Assert.False(File.Exists(stem + ".1.request"));
+            Assert.False(File.Exists(stem + ".1.response"));
+            Assert.True(File.Exists(stem + ".1.other"));
         }
 
         [Fact]
