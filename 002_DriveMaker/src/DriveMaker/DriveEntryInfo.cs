@@ -34,7 +34,7 @@ namespace DriveMaker
         public string Filename { get { return filename; } }
 
         /// <summary>The path of the folder that holds the entry, as it was set.</summary>
-        public string Path { get { return path; } set { path = value; } }
+        public string Path { get { return path; } }
 
         /// <summary>
         /// The entry's absolute path: the folder path with a leading and a trailing '/', then the
@@ -68,8 +68,6 @@ namespace DriveMaker
         public void SetParentPath(string parentPath) { SetPath(parentPath); }
 
         public void ChangeName(string name) { SetName(name); }
-
-        public void Rename(string name) { SetName(name); }
 
         public void ChangeSize(long length) { SetSize(length); }
 
