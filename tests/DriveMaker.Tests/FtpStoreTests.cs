@@ -43,19 +43,10 @@ namespace DriveMaker.Tests
                 s.Write(data, 0, data.Length);
         }
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         // Serves fs through RootProvider and LocalServer, runs the request, stops the server.
         static HttpWebResponse Request(RemoteFileSystem fs, string method, string path, out byte[] body)
         {
-            int port = FreePort();
+            int port = Connecting.FreePort();
             var server = new LocalServer(new RootProvider(fs), port, fs.Log);
             server.Start();
             try
@@ -234,7 +225,7 @@ namespace DriveMaker.Tests
 
             // A closed port; later failures of the client are logged with their details.
             string log = Path.GetTempFileName();
-            var closed = Store(port: FreePort());
+            var closed = Store(port: Connecting.FreePort());
             closed.Log = new SiteLogger(log);
             Assert.False(closed.Connect());
             Assert.False(closed.Session.CreateDirectory("/x"));

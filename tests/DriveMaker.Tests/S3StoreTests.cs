@@ -30,14 +30,14 @@ namespace DriveMaker.Tests
 
         public S3ServerFixture()
         {
-            if (!Listening(5055))
+            if (!FtpServerFixture.IsListening(5055))
             {
                 string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/s3server.py");
                 process = Process.Start(new ProcessStartInfo("python3", script + " -H 127.0.0.1 -p 5055")
                 { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
                 process.BeginErrorReadLine();
                 process.BeginOutputReadLine();
-                for (int i = 0; i < 150 && !Listening(5055); i++)
+                for (int i = 0; i < 150 && !FtpServerFixture.IsListening(5055); i++)
                     Thread.Sleep(100);
             }
             Post("/moto-api/reset-auth", "inf", null);
@@ -77,12 +77,6 @@ namespace DriveMaker.Tests
             using (var response = request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
                 return reader.ReadToEnd();
-        }
-
-        public static bool Listening(int port)
-        {
-            try { using (var c = new TcpClient()) { c.Connect("127.0.0.1", port); return true; } }
-            catch (SocketException) { return false; }
         }
 
         public void Dispose()
@@ -142,19 +136,10 @@ namespace DriveMaker.Tests
             provider.Client.WriteStream(null, key, new MemoryStream(data), data.Length, DateTime.Now);
         }
 
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         // Serves the store of the profile and hands the base URL of the local server to use.
         private static void Serve(StorageProvider provider, Action<string> use)
         {
-            int port = FreePort();
+            int port = Connecting.FreePort();
             var server = new LocalServer(new DriveFileSystem(provider), port, null);
             server.Start();
             try { use("http://127.0.0.1:" + port + "/"); }

@@ -22,7 +22,7 @@ namespace DriveMaker.Tests
 
         public SftpServerFixture()
         {
-            if (Listening())
+            if (FtpServerFixture.IsListening(2222))
             {
                 KeyFile = Path.Combine(Environment.GetEnvironmentVariable("DRIVEMAKER_SERVERS_DIR") ?? "/tmp/drivemaker-servers", "sftp_key");
                 return;
@@ -38,21 +38,8 @@ namespace DriveMaker.Tests
                 " && ssh-keygen -q -t rsa -N '' -f " + ownDir + "/host_key && ssh-keygen -q -t rsa -m PEM -N '' -f " + KeyFile +
                 " && cp " + KeyFile + ".pub " + ownDir + "/authorized_keys\"");
             sshd = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", "-D -f " + ownDir + "/sshd_config") { UseShellExecute = false });
-            for (int i = 0; i < 50 && !Listening(); i++)
+            for (int i = 0; i < 50 && !FtpServerFixture.IsListening(2222); i++)
                 Thread.Sleep(100);
-        }
-
-        static bool Listening()
-        {
-            try
-            {
-                using (var client = new TcpClient("127.0.0.1", 2222))
-                    return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
         }
 
         public static void Run(string file, string args)
@@ -113,19 +100,10 @@ namespace DriveMaker.Tests
             return global::DriveSettings.FromProfile(profile);
         }
 
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>Sends one request to a server that serves settings' root and returns status, headers and body.</summary>
         static HttpWebResponse Request(global::DriveSettings settings, string method, string path, out byte[] body)
         {
-            int port = FreePort();
+            int port = Connecting.FreePort();
             var http = new Vault.Server.LocalServer(new DriveRoot(settings), port, new SiteLogger(null));
             http.Start();
             try
