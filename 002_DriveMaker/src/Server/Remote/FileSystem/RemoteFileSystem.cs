@@ -267,7 +267,7 @@ namespace Server.Remote.FileSystem
                             entry.SetType(RemoteEntry.EntryKind.Directory);
                             entry.SetName(name);
                             entry.SetDate(System.DateTime.Now);
-                            entry.SetParentPath(parentKey);
+                            entry.SetParentPath(ParentPath(path, parentKey));
                             parentListing.Add(entry);
                         }
                     }
@@ -381,7 +381,7 @@ namespace Server.Remote.FileSystem
                             entry.SetName(name);
                             entry.SetSize(0L);
                             entry.SetType(RemoteEntry.EntryKind.File);
-                            entry.SetParentPath(parentKey);
+                            entry.SetParentPath(ParentPath(path, parentKey));
                             parentListing.Add(entry);
                         }
                     }
@@ -456,12 +456,21 @@ namespace Server.Remote.FileSystem
                             entry.SetName(name);
                             entry.SetSize(size);
                             entry.SetType(RemoteEntry.EntryKind.File);
-                            entry.SetParentPath(parentKey);
+                            entry.SetParentPath(ParentPath(path, parentKey));
                             parentListing.Add(entry);
                         }
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The parent folder of path in the path's own case (parentKey is its upper-cased form), as
+        /// a new entry's FullName needs it for case-sensitive stores.
+        /// </summary>
+        private static string ParentPath(string path, string parentKey)
+        {
+            return parentKey == "/" ? "/" : path.Substring(0, parentKey.Length);
         }
 
         public bool IsEncryptedName(string name)
