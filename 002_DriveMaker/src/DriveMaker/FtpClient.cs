@@ -1963,9 +1963,8 @@ namespace DriveMaker
         }
 
         /// <summary>
-        /// Fields not assigned here, such as BufferSize, TimeoutSeconds, MaxRequestsPerSecond,
-        /// Encoding and AbortRequested, keep their defaults. The clone also gets its own
-        /// request-time list, so throttling is counted per instance.
+        /// Fields not assigned here, such as BufferSize and AbortRequested, keep their defaults.
+        /// The clone also gets its own request-time list, so throttling is counted per instance.
         /// </summary>
         public FtpClient Clone()
         {
@@ -1981,6 +1980,9 @@ namespace DriveMaker
             clone.RetryCount = this.RetryCount;
             clone.UsePassive = this.UsePassive;
             clone.ReadWriteTimeoutSeconds = this.ReadWriteTimeoutSeconds;
+            clone.TimeoutSeconds = this.TimeoutSeconds;
+            clone.MaxRequestsPerSecond = this.MaxRequestsPerSecond;
+            clone.Encoding = this.Encoding;
 
             clone.credentials = this.credentials;
             clone.cachePolicy = this.cachePolicy;
