@@ -21,13 +21,14 @@ namespace Host.Server.Storage.Remote
         }
 
         /// <summary>
-        /// The S3 store of a profile: its S3 settings (bucket, keys, endpoint), logger, cache and
-        /// data encryption. Connect it, serve new DriveFileSystem(provider), and end with
-        /// provider.Client.Disconnect().
+        /// The S3 store of a profile: its S3 settings (bucket, keys, endpoint), connection timeout,
+        /// logger, cache and data encryption. Connect it, serve new DriveFileSystem(provider), and
+        /// end with provider.Client.Disconnect().
         /// </summary>
         public static StorageProvider FromProfile(SiteProfile profile)
         {
             StorageProvider provider = new StorageProvider(new S3Client(profile.S3Config, profile.Logger, false, ""), profile.Logger);
+            provider.Client.Timeout = TimeSpan.FromSeconds(profile.ConnectionTimeoutSecs);
             provider.CacheEnabled = profile.UseCache;
             provider.CacheMinutes = profile.CacheLifetimeSecs / 60.0;
             provider.EncryptFiles = profile.EncryptFiles;
