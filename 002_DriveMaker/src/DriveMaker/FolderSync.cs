@@ -5,11 +5,13 @@ using System.IO;
 namespace DriveMaker
 {
     /// <summary>
-    /// Uploads the sync pairs of one profile through the client of its store: every file of the
-    /// local source folder (subfolders included) that the remote target folder lacks or holds
-    /// with another size. With SyncPropagateDeletions, remote files under the target that are gone
-    /// from the source are deleted. Errors are logged to the profile's log and do not stop the
-    /// other pairs.
+    /// Uploads the sync pairs of one profile: every file of the local source folder (subfolders
+    /// included) that the remote target folder lacks or holds with another size. With
+    /// SyncPropagateDeletions, remote files under the target that are gone from the source are
+    /// deleted. Files and folders are written through the store as the drive writes them (so with
+    /// encryption on a file is stored encrypted as name.fnenc, which stands for name), and the
+    /// store's listing cache learns of every change. Errors are logged to the profile's log and do
+    /// not stop the other pairs.
     /// </summary>
     public class FolderSync
     {
@@ -18,7 +20,12 @@ namespace DriveMaker
         private FtpClient ftp;
         private S3Client s3;
         private Renci.SshNet.SftpClient sftp;
-        private HashSet<string> createdFolders = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        // The store's folders by remote path, each looked up or created once per run.
+        private Dictionary<string, IDriveCollection> folders = new Dictionary<string, IDriveCollection>(StringComparer.OrdinalIgnoreCase);
+        // The stored name of each listed remote file by its name on the drive.
+        private Dictionary<string, string> storedNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        // Whole cipher blocks in every chunk but the last, as the S3 store's upload parts.
+        private const int ChunkSize = 6 * 1024 * 1024;
 
         public FolderSync(SiteProfile profile, Server.Remote.FileSystem.RemoteFileSystem store)
         {
@@ -79,7 +86,6 @@ namespace DriveMaker
                 if (remoteFiles.TryGetValue(name, out remoteSize) && remoteSize == new FileInfo(localFile).Length)
                     continue;
                 string remotePath = target + "/" + name;
-                CreateFolders(remotePath.Substring(0, remotePath.LastIndexOf('/')));
                 profile.Logger.Log("Sync upload " + localFile + " to " + remotePath);
                 Upload(localFile, remotePath);
             }
@@ -90,8 +96,8 @@ namespace DriveMaker
                 {
                     if (!localNames.Contains(name))
                     {
-                        profile.Logger.Log("Sync delete " + target + "/" + name);
-                        Delete(target + "/" + name);
+                        profile.Logger.Log("Sync delete " + target + "/" + storedNames[name]);
+                        Delete(target + "/" + storedNames[name]);
                     }
                 }
             }
@@ -131,6 +137,7 @@ namespace DriveMaker
         private Dictionary<string, long> ListRemote(string target)
         {
             Dictionary<string, long> files = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
+            storedNames.Clear();
             try
             {
                 if (ftp != null)
@@ -139,7 +146,7 @@ namespace DriveMaker
                     {
                         foreach (DriveEntryInfo entry in listing.GetFileEntries())
                         {
-                            files[entry.FullName.Substring(target.Length + 1)] = entry.Size;
+                            AddRemote(files, entry.FullName.Substring(target.Length + 1), entry.Size);
                         }
                     }
                 }
@@ -162,7 +169,7 @@ namespace DriveMaker
                 DirectoryListing listing = s3.GetDirectory(folder);
                 foreach (DriveEntryInfo entry in listing.GetFiles())
                 {
-                    files[prefix + entry.Filename] = entry.Size;
+                    AddRemote(files, prefix + entry.Filename, entry.Size);
                 }
                 foreach (DriveEntryInfo entry in listing.GetDirectories())
                 {
@@ -176,47 +183,64 @@ namespace DriveMaker
                     if (entry.IsDirectory && entry.Name != "." && entry.Name != "..")
                         ListFolder(folder + "/" + entry.Name, prefix + entry.Name + "/", files);
                     else if (entry.IsRegularFile)
-                        files[prefix + entry.Name] = entry.Length;
+                        AddRemote(files, prefix + entry.Name, entry.Length);
                 }
             }
+        }
+
+        /// <summary>With encryption on, a stored "a.txt.fnenc" is listed as "a.txt", as the drive shows it.</summary>
+        private void AddRemote(Dictionary<string, long> files, string storedName, long size)
+        {
+            string name = store.EncryptionEnabled && store.IsEncryptedName(storedName) ? storedName.Substring(0, storedName.Length - Server.Remote.FileSystem.RemoteFileSystem.EncryptedExtension.Length) : storedName;
+            files[name] = size;
+            storedNames[name] = storedName;
         }
 
         /// <summary>
-        /// Creates the folder and each missing parent, once per run.
+        /// The store's folder at the remote path, walked from its root; a missing folder is created
+        /// as the drive creates one.
         /// </summary>
-        private void CreateFolders(string folder)
+        private IDriveCollection StoreFolder(string path)
         {
-            if (folder == "" || createdFolders.Contains(folder))
-                return;
-            CreateFolders(folder.Substring(0, folder.LastIndexOf('/')));
-            if (ftp != null)
-                ftp.CreateDirectory(folder);
-            else if (s3 != null)
-                s3.CreateDirectory(folder);
-            else if (!sftp.Exists(SftpPath(folder)))
-                sftp.CreateDirectory(SftpPath(folder));
-            createdFolders.Add(folder);
-        }
-
-        private void Upload(string localFile, string remotePath)
-        {
-            if (ftp != null)
-            {
-                bool aborted;
-                if (!ftp.Upload(localFile, "", remotePath, true, out aborted))
-                    throw new Exception("Upload of " + localFile + " failed");
-            }
-            else if (s3 != null)
-            {
-                // S3 keys have no leading slash, as GetDirectory lists them.
-                s3.UploadFile(localFile, remotePath.Substring(1));
-            }
+            IDriveCollection folder;
+            if (folders.TryGetValue(path, out folder))
+                return folder;
+            if (path == "")
+                folder = MainForm.StoreRootOf(store).Root;
             else
             {
-                using (Stream stream = File.OpenRead(localFile))
+                IDriveCollection parent = StoreFolder(path.Substring(0, path.LastIndexOf('/')));
+                string name = path.Substring(path.LastIndexOf('/') + 1);
+                folder = (IDriveCollection)parent.GetChild(name) ?? parent.CreateCollection(name);
+            }
+            folders[path] = folder;
+            return folder;
+        }
+
+        /// <summary>
+        /// Writes the file as the drive writes one: a new document of the store, filled chunk by
+        /// chunk (the S3 store takes a stream of no known length, as a request body is, and uploads
+        /// it in parts), then given its size in the listing cache.
+        /// </summary>
+        private void Upload(string localFile, string remotePath)
+        {
+            int slash = remotePath.LastIndexOf('/');
+            IDriveDocument file = StoreFolder(remotePath.Substring(0, slash)).CreateDocument(remotePath.Substring(slash + 1));
+            using (Stream local = File.OpenRead(localFile))
+            {
+                if (file is Host.Server.Storage.Remote.IChunkWriter)
+                    ((Host.Server.Storage.Remote.IChunkWriter)file).WriteContent(new BodyStream(local), local.Length, File.GetLastWriteTimeUtc(localFile));
+                else
                 {
-                    sftp.UploadFile(stream, SftpPath(remotePath), null);
+                    using (Stream remote = file is Vault.Server.Stores.RemoteFile ? ((Vault.Server.Stores.RemoteFile)file).OpenWrite(true) : ((global::DriveFile)file).OpenWrite(true))
+                    {
+                        byte[] buffer = new byte[ChunkSize];
+                        int read;
+                        while ((read = Vault.Server.Stores.RemoteFile.ReadAll(buffer, buffer.Length, local)) > 0)
+                            file.WriteChunk(remote, buffer, read);
+                    }
                 }
+                file.UpdateSize(local.Length);
             }
         }
 
@@ -228,6 +252,15 @@ namespace DriveMaker
                 s3.DeleteFile(remotePath);
             else
                 sftp.DeleteFile(SftpPath(remotePath));
+            store.RemoveFileFromCache(remotePath);
+        }
+
+        /// <summary>A local file read forward only and without a length.</summary>
+        private class BodyStream : ForwardingStream
+        {
+            public BodyStream(Stream inner) : base(inner) { }
+            public override bool CanSeek { get { return false; } }
+            public override long Length { get { throw new NotSupportedException(); } }
         }
     }
 }

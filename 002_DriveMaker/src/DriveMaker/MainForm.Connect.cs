@@ -188,7 +188,7 @@ namespace DriveMaker
             return store;
         }
 
-        private static StoreRoot StoreRootOf(RemoteFileSystem store)
+        internal static StoreRoot StoreRootOf(RemoteFileSystem store)
         {
             if (store is StorageProvider)
                 return new DriveFileSystem((StorageProvider)store);
