@@ -39,10 +39,7 @@ public class DriveSettings : RemoteFileSystem
         settings.Password = profile.Password;
         settings.PrivateKeyFile = profile.SftpPrivateKeyFile;
         settings.ConnectTimeout = profile.ConnectionTimeoutSecs;
-        settings.CacheEnabled = profile.UseCache;
-        settings.CacheMinutes = profile.CacheLifetimeSecs / 60.0;
-        settings.EncryptFiles = profile.EncryptFiles;
-        settings.EncryptionPassword = profile.DataPassword;
+        settings.TakeCacheAndEncryption(profile);
         return settings;
     }
 

@@ -173,10 +173,7 @@ namespace DriveMaker
             store.Password = profile.Password;
             store.PassiveMode = profile.PassiveMode;
             store.UseSecureConnection = profile.UseFtps;
-            store.CacheEnabled = profile.UseCache;
-            store.CacheMinutes = profile.CacheLifetimeSecs / 60.0;
-            store.EncryptFiles = profile.EncryptFiles;
-            store.EncryptionPassword = profile.DataPassword;
+            store.TakeCacheAndEncryption(profile);
             if (!store.Connect())
                 return null;
             store.Session.KeepAlive = profile.KeepAlive;

@@ -34,6 +34,15 @@ namespace Server.Remote.FileSystem
         {
             this.Log = log;
         }
+        /// <summary>The profile's listing cache (on or off, lifetime) and data encryption, as every store takes them.</summary>
+        public void TakeCacheAndEncryption(DriveMaker.SiteProfile profile)
+        {
+            this.CacheEnabled = profile.UseCache;
+            this.CacheMinutes = profile.CacheLifetimeSecs / 60.0;
+            this.EncryptFiles = profile.EncryptFiles;
+            this.EncryptionPassword = profile.DataPassword;
+        }
+
         /// <summary>
         /// Returns true only when a test listing of "/" succeeds; a missing data password while
         /// EncryptFiles is set turns encryption off, logs an error and returns false without any

@@ -29,10 +29,7 @@ namespace Host.Server.Storage.Remote
         {
             StorageProvider provider = new StorageProvider(new S3Client(profile.S3Config, profile.Logger, false, ""), profile.Logger);
             provider.Client.Timeout = TimeSpan.FromSeconds(profile.ConnectionTimeoutSecs);
-            provider.CacheEnabled = profile.UseCache;
-            provider.CacheMinutes = profile.CacheLifetimeSecs / 60.0;
-            provider.EncryptFiles = profile.EncryptFiles;
-            provider.EncryptionPassword = profile.DataPassword;
+            provider.TakeCacheAndEncryption(profile);
             return provider;
         }
 
