@@ -300,15 +300,18 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
 
         Settings.Log.Write("Upload " + source.FullPath);
 
+        // A file stored encrypted is copied as stored, under its .fnenc name.
+        bool encrypted = ((DriveFile)source).IsEncrypted && Settings.EncryptionEnabled;
+        string suffix = encrypted ? ".fnenc" : "";
         try
         {
-            using (var stream = System.IO.File.Open(source.FullPath, FileMode.Open,
+            using (var stream = System.IO.File.Open(source.FullPath + suffix, FileMode.Open,
                 FileAccess.Read, FileShare.Read))
             {
                 var conn = Settings.AcquireSession();
                 try
                 {
-                    conn.UploadFile(stream, Settings.PathMapper.ToRemotePath(newItemPath), null);
+                    conn.UploadFile(stream, Settings.PathMapper.ToRemotePath(newItemPath) + suffix, null);
                 }
                 finally
                 {
@@ -331,7 +334,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
             infoObject.SetDate(((DriveFile)source).ModificationDate);
             infoObject.SetPath(FullPath);
 
-            DriveFile newFile = new DriveFile(this, Settings, newItemPath, infoObject, Settings.EncryptionEnabled);
+            DriveFile newFile = new DriveFile(this, Settings, newItemPath, infoObject, encrypted);
 
             childCache[destName] = new WeakReference(newFile);
 

@@ -211,6 +211,8 @@ namespace DriveMaker.Tests
             Assert.Equal("/" + name + "/g.txt", renamed.ItemPath);
             Assert.Null(folder.GetChild("f.txt"));
             Assert.NotNull(folder.GetChild("g.txt"));
+            // Renamed back onto the name the folder still holds for its first document.
+            Assert.Equal("/" + name + "/f.txt", folder.RenameItem(renamed, "f.txt").ItemPath);
 
             // A folder already gone on the server: the failure is thrown.
             var gone = (IDriveItem)folder.CreateCollection("gone");

@@ -226,7 +226,7 @@ namespace DriveMaker.Tests
         }
 
         [Fact]
-        public void CreateOntoAListedOrDeletedNameReplacesTheFile()
+        public void CreateOrRenameOntoAListedOrDeletedName()
         {
             File.WriteAllText(Path.Combine(folder, "a.txt"), "old");
             SftpServerFixture.Run("chmod", "666 " + Path.Combine(folder, "a.txt"));
@@ -242,7 +242,12 @@ namespace DriveMaker.Tests
 
             root.Delete(file);
             Assert.False(File.Exists(Path.Combine(folder, "a.txt")));
-            root.CreateDocument("a.txt");
+            var again = (DriveFile)root.CreateDocument("a.txt");
+            using (var stream = again.OpenWrite(true))
+                again.WriteChunk(stream, new byte[] { 67 }, 1);
+            // Renamed away and back onto the name the folder still holds for it.
+            root.RenameItem(root.RenameItem(again, "b.txt"), "a.txt");
+            Assert.Equal("C", File.ReadAllText(Path.Combine(folder, "a.txt")));
             settings.Disconnect();
         }
     }

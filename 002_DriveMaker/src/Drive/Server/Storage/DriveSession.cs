@@ -75,6 +75,7 @@ namespace Drive.Server.Storage
 					DataCipher = new DriveMaker.CipherSettings(DataPassword, null, 0, 0, -1, null, null, 1, System.Security.Cryptography.PaddingMode.None);
 					byte[] data = System.Text.Encoding.Unicode.GetBytes(DataPassword);
 					// Math.Min keeps Array.Copy within a source array shorter than 4 bytes.
+					Array.Clear(DataMarker, 0, DataMarker.Length);
 					Array.Copy(data, DataMarker, Math.Min(4, data.Length));
 				}
 				else
@@ -317,6 +318,7 @@ namespace Drive.Server.Storage
 						if (listingCache.ContainsKey(newParent) && g != null)
 						{
 							g.Path = newParent;
+							g.Rename(newPath.Substring(newPath.LastIndexOf('/') + 1));
 							listingCache[newParent].Add(g);
 						}
 					}
@@ -543,6 +545,7 @@ namespace Drive.Server.Storage
 						{
 							var v = listingCache[newParent];
 							g.Path = newParent;
+							g.Rename(neatname);
 							v.Add(g);
 						}
 					}

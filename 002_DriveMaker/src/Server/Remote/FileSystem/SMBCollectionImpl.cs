@@ -191,9 +191,7 @@ namespace Server.Remote.FileSystem
             entry.SetType(RemoteEntry.EntryKind.File);
             entry.SetParentPath(this.FullPath);
             FileItem document = new FileItem(this, this.FileSystem, path, entry, this.FileSystem.EncryptFiles);
-            // Dictionary.Add throws when a child of this name is already tracked in this folder
-            // item.
-            this.children.Add(name, new WeakReference(document));
+            this.children[name] = new WeakReference(document);
             if (this.FileSystem.EncryptFiles)
             {
                 // With encryption on, the cache records the stored name with the .fnenc suffix
@@ -221,14 +219,17 @@ namespace Server.Remote.FileSystem
                 entry.SetName(targetName);
                 entry.SetParentPath(this.FullPath);
                 folder = new DirectoryItem(this, this.FileSystem, path, entry);
-                this.children.Add(targetName, new WeakReference(folder));
+                this.children[targetName] = new WeakReference(folder);
                 return folder;
             }
             this.FileSystem.Log.Write("Upload " + source.FullPath);
             bool skipped = false;
+            // A file stored encrypted is copied as stored, under its .fnenc name.
+            bool encrypted = ((FileItem)source).IsEncrypted && this.FileSystem.EncryptFiles;
+            string suffix = encrypted ? ".fnenc" : "";
             // A transfer reported as skipped counts as success; only a failure that was not
             // skipped throws.
-            if (!this.FileSystem.Session.Upload(source.FullPath, this.FileSystem.GetFileName(source.FullPath), path, false, out skipped) && !skipped)
+            if (!this.FileSystem.Session.Upload(source.FullPath + suffix, this.FileSystem.GetFileName(source.FullPath + suffix), path + suffix, false, out skipped) && !skipped)
             {
                 throw new FileSystemException("Upload failed for: " + path, null);
             }
@@ -240,20 +241,24 @@ namespace Server.Remote.FileSystem
             entry.SetSize(((FileItem)source).Size);
             entry.SetDate(((FileItem)source).ModificationDate);
             entry.SetParentPath(this.FullPath);
-            FileItem file = new FileItem(this, this.FileSystem, path, entry, this.FileSystem.EncryptFiles);
-            this.children.Add(targetName, new WeakReference(file));
+            FileItem file = new FileItem(this, this.FileSystem, path, entry, encrypted);
+            this.children[targetName] = new WeakReference(file);
             return file;
         }
 
         private void CopyDirectory(string sourcePath, string targetPath, bool recursive)
         {
+            bool created = false;
             try
             {
-                // Errors while creating the target folder are ignored.
-                this.FileSystem.Session.CreateDirectory(targetPath);
+                created = this.FileSystem.Session.CreateDirectory(targetPath);
             }
             catch
             {
+            }
+            if (!created)
+            {
+                throw new FileSystemException("Failed creating " + targetPath, null);
             }
         }
 
@@ -283,7 +288,7 @@ namespace Server.Remote.FileSystem
                 entry.SetName(targetName);
                 entry.SetParentPath(this.FullPath);
                 folder = new DirectoryItem(this, this.FileSystem, path, entry);
-                this.children.Add(targetName, new WeakReference(folder));
+                this.children[targetName] = new WeakReference(folder);
                 this.FileSystem.MoveCacheEntry(sourcePath, path);
                 return folder;
             }
@@ -292,11 +297,11 @@ namespace Server.Remote.FileSystem
             {
                 // An encrypted file keeps its .fnenc suffix under the new name, and the cache is
                 // renamed to the suffixed name to match.
-                if (!this.FileSystem.Session.Rename(sourcePath, path + ".fnenc", false))
+                if (!this.FileSystem.Session.Rename(sourcePath + ".fnenc", path + ".fnenc", false))
                 {
                     throw new Exception("Rename failed for" + sourcePath);
                 }
-                this.FileSystem.RenameFileInCache(sourcePath, path + ".fnenc");
+                this.FileSystem.RenameFileInCache(sourcePath + ".fnenc", path + ".fnenc");
             }
             else
             {
@@ -315,7 +320,7 @@ namespace Server.Remote.FileSystem
             // The new item keeps the source's encrypted flag rather than the current EncryptFiles
             // setting.
             FileItem file = new FileItem(this, this.FileSystem, path, entry, ((FileItem)source).IsEncrypted);
-            this.children.Add(targetName, new WeakReference(file));
+            this.children[targetName] = new WeakReference(file);
             return file;
         }
 

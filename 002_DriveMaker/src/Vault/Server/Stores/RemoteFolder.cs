@@ -203,7 +203,10 @@ namespace Vault.Server.Stores
             {
                 Settings.Logger.Log("Upload "+source.ItemPath);
                 bool partialError = false;
-                if (!Settings.Connection.Upload(source.ItemPath, Settings.GetFileName(source.ItemPath), newPathName, false, out partialError) && !partialError)
+                // A file stored encrypted is copied as stored, under its .fnenc name.
+                bool encrypted = ((RemoteFile)source).IsEncrypted && Settings.EncryptionEnabled;
+                string suffix = encrypted ? ".fnenc" : "";
+                if (!Settings.Connection.Upload(source.ItemPath + suffix, Settings.GetFileName(source.ItemPath + suffix), newPathName + suffix, false, out partialError) && !partialError)
                     throw new StorageException("Upload failed for: " + newPathName);
                 var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
                 f.SetType(DriveMaker.DriveEntryInfo.EntryKind.File);
@@ -211,7 +214,7 @@ namespace Vault.Server.Stores
                 f.SetSize(((RemoteFile)source).Size);
                 f.SetDate(((RemoteFile)source).ModificationDate);
                 f.SetPath(ItemPath);
-                var file = new RemoteFile(this, Settings, newPathName, f, Settings.EncryptionEnabled);
+                var file = new RemoteFile(this, Settings, newPathName, f, encrypted);
                 lock (children)
                 {
                     children[newName] = new WeakReference(file);
@@ -222,8 +225,11 @@ namespace Vault.Server.Stores
 
         private void CopyFolder(string sourcePath, string targetPath, bool recursive)
         {
-            try { Settings.Connection.CreateFolder(targetPath); }
+            bool created = false;
+            try { created = Settings.Connection.CreateFolder(targetPath); }
             catch { }
+            if (!created)
+                throw new StorageException("Failed creating " + targetPath);
         }
         
         public IDriveItem RenameItem(IDriveItem source, string newName)

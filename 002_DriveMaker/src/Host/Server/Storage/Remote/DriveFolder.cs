@@ -330,12 +330,15 @@ namespace Host.Server.Storage.Remote
             {
                 Provider.Log.Write("Upload " + ((DriveItem)source).ItemPath);
 
+                // a file stored encrypted is copied as stored, under its .fnenc name
+                bool encrypted = ((IChunkWriter)source).IsEncrypted && Provider.EncryptionEnabled;
+                string suffix = encrypted ? ".fnenc" : "";
                 try
                 {
                     S3Client s3 = Provider.AcquireClient();
                     try
                     {
-                        s3.UploadFile(((DriveItem)source).ItemPath, targetPath);
+                        s3.UploadFile(((DriveItem)source).ItemPath + suffix, targetPath + suffix);
                     }
                     finally
                     {
@@ -354,7 +357,7 @@ namespace Host.Server.Storage.Remote
                 newEntry.SetDate(((IChunkWriter)source).ModificationDate);
                 newEntry.SetPath( ItemPath );
 
-                IChunkWriter ret = new IChunkWriter(this, Provider, targetPath, newEntry, Provider.EncryptionEnabled);
+                IChunkWriter ret = new IChunkWriter(this, Provider, targetPath, newEntry, encrypted);
                 childCache[newName] = new WeakReference(ret);
 
                 return ret;
@@ -413,9 +416,6 @@ namespace Host.Server.Storage.Remote
                 {
                     targetPath = "/" + targetPath;
                 }
-                // move the cached entries
-                Provider.MoveDirectoryInCache(sourcePath, targetPath);
-
                 try
                 {
                     S3Client s3 = Provider.AcquireClient();
@@ -432,6 +432,8 @@ namespace Host.Server.Storage.Remote
                 {
                     throw new Exception("rename failed for: " + sourcePath +  ": " + ex.Message);
                 }
+                // move the cached entries
+                Provider.MoveDirectoryInCache(sourcePath, targetPath);
 
 
                 return ret;
