@@ -95,8 +95,8 @@ uint32_t WNetCancelConnection2W(const wchar16 *name, uint32_t flags, int32_t for
     return last_error(code);
 }
 
-/* The caller passes the NETRESOURCEW by value. Every scope lists the current connections. */
-uint32_t WNetOpenEnumW(uint32_t scope, uint32_t type, uint32_t usage, NETRESOURCEW container, void **handle)
+/* The container NETRESOURCEW is not read. Every scope lists the current connections. */
+uint32_t WNetOpenEnumW(uint32_t scope, uint32_t type, uint32_t usage, const NETRESOURCEW *container, void **handle)
 {
     struct enumeration *e = calloc(1, sizeof *e);
     int i;

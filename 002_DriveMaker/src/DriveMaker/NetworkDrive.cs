@@ -73,6 +73,7 @@ namespace DriveMaker
                                IntPtr Arguments);
 
         protected const uint FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
+        protected const uint FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
         /// <summary>
         /// This language id is passed to FormatMessage for every error code formatted here.
         /// </summary>
@@ -126,15 +127,15 @@ namespace DriveMaker
 
 
         /// <summary>
-        /// The NetResource argument is passed by value; a default instance with null names stands
-        /// for the root of the enumeration.
+        /// The NetResource argument is passed by reference, as the LPNETRESOURCE the call expects;
+        /// a default instance with null names stands for the root of the enumeration.
         /// </summary>
         [DllImport("Mpr.dll", EntryPoint = "WNetOpenEnumW", SetLastError = true, CharSet = CharSet.Unicode, ExactSpelling = true)]
         private static extern int WNetOpenEnum(
             ResourceScope Scope,
             ResourceType dwType,
             ResourceUsage Usage,
-            NetResource p,
+            ref NetResource p,
             out IntPtr enumHandle);
 
         // Interop signature for MPR.DLL!WNetOpenEnumW
@@ -350,7 +351,7 @@ namespace DriveMaker
                         StringBuilder lpBuffer = new StringBuilder(1024);
                         // The message is refreshed on every attempt, so after the loop it
                         // describes the last attempt only.
-                        FormatMessage(FORMAT_MESSAGE_FROM_SYSTEM, IntPtr.Zero, lastErrorCode, LanguageId, lpBuffer, (uint)lpBuffer.Capacity, IntPtr.Zero);
+                        FormatMessage(FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS, IntPtr.Zero, lastErrorCode, LanguageId, lpBuffer, (uint)lpBuffer.Capacity, IntPtr.Zero);
                         lastErrorMessage = lpBuffer.ToString();
 
 
@@ -414,7 +415,7 @@ namespace DriveMaker
                 uint count = 1;
                 try
                 {
-                    int errorCode = WNetOpenEnum(ResourceScope.Connected, ResourceType.Any, 0x0, resource, out enumHandle);
+                    int errorCode = WNetOpenEnum(ResourceScope.Connected, ResourceType.Any, 0x0, ref resource, out enumHandle);
                     if (errorCode == 0)
                     {
                         try
@@ -493,8 +494,9 @@ namespace DriveMaker
         }
 
         /// <summary>
-        /// Cancels by local name with flag 1 and force set, so open files on the drive do not block
-        /// it; isConnected is cleared whatever the result.
+        /// Cancels by local name, or by remote name for a connection without one, with flag 1 and
+        /// force set, so open files on the drive do not block it; isConnected is cleared whatever
+        /// the result.
         /// </summary>
         public bool Disconnect()
         {
@@ -504,11 +506,11 @@ namespace DriveMaker
                 if (isConnected && remoteName != null && remoteName.Length > 0)
                 {
                     int errorCode = 0;
-                    errorCode = WNetCancelConnection2W(localName, 0x00000001, 1);
+                    errorCode = WNetCancelConnection2W(String.IsNullOrEmpty(localName) ? remoteName : localName, 0x00000001, 1);
                     lastErrorCode = (uint)(errorCode);
                     isConnected = false;
                     StringBuilder lpBuffer = new StringBuilder(1024);
-                    FormatMessage(FORMAT_MESSAGE_FROM_SYSTEM, IntPtr.Zero, lastErrorCode, LanguageId, lpBuffer, (uint)lpBuffer.Capacity, IntPtr.Zero);
+                    FormatMessage(FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS, IntPtr.Zero, lastErrorCode, LanguageId, lpBuffer, (uint)lpBuffer.Capacity, IntPtr.Zero);
                     lastErrorMessage = lpBuffer.ToString();
 
                     // 2250 means the connection no longer exists, which counts as success.

@@ -1814,7 +1814,8 @@ namespace ErrorLogging
         /// <summary>
         /// The Unicode entry point is bound explicitly, and CharSet.Unicode marshals the string and
         /// StringBuilder as UTF-16. Changing one without the other would garble the text. Arguments
-        /// is passed as a plain 0, which reaches the native side as a null argument list.
+        /// is pointer-sized and passed as IntPtr.Zero, which reaches the native side as a null
+        /// argument list.
         /// </summary>
         [DllImport("kernel32.dll", EntryPoint = "FormatMessageW", CharSet = CharSet.Unicode)]
         public static extern int FormatMessageW(
@@ -1824,7 +1825,7 @@ namespace ErrorLogging
             Int32 dwLanguageId,
             [Out] StringBuilder lpBuffer,
             Int32 nSize,
-            Int32 Arguments
+            IntPtr Arguments
         );
         /// <summary>
         /// Reads the system message text for the calling thread's last Win32 error. The buffer
@@ -1837,20 +1838,22 @@ namespace ErrorLogging
             // would let the call write past what the builder reserved, or cut the text shorter
             // than it has to.
             StringBuilder ret = new StringBuilder(255);
-            // This flag alone makes FormatMessageW look the id up in the system message table.
-            // lpSource is then ignored, which is why null is passed for it.
+            // FROM_SYSTEM makes FormatMessageW look the id up in the system message table.
+            // lpSource is then ignored, which is why null is passed for it. IGNORE_INSERTS leaves
+            // %1-style inserts as they are, since no argument list is given.
             const int FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
+            const int FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
             Int32 rc;
             // rc is the number of characters written, or 0 on failure. It is not checked, so
             // failure shows up only as an empty result.
             rc = FormatMessageW(
-                            FORMAT_MESSAGE_FROM_SYSTEM,
+                            FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS,
                             null,
                             System.Runtime.InteropServices.Marshal.GetLastWin32Error(),
                             0,
                             ret,
                             ret.Capacity,
-                            0);
+                            IntPtr.Zero);
             return ret.ToString();
         }
         /// <summary>
@@ -1865,17 +1868,18 @@ namespace ErrorLogging
             // string rather than a cut-off text.
             StringBuilder ret = new StringBuilder(255);
             const int FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
+            const int FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
             Int32 rc;
             // A language id of 0 lets the system pick the message language by its usual fallback
             // order. The text can therefore differ between machines with different UI languages.
             rc = FormatMessageW(
-                            FORMAT_MESSAGE_FROM_SYSTEM,
+                            FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS,
                             null,
                             errorCode,
                             0,
                             ret,
                             ret.Capacity,
-                            0);
+                            IntPtr.Zero);
             return ret.ToString();
         }
         /// <summary>
