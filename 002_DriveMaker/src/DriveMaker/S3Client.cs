@@ -622,12 +622,13 @@ namespace DriveMaker
                     }
                 } while (retry);
             }
-            catch { }
+            catch (AmazonS3Exception amz) when (amz.StatusCode == HttpStatusCode.NotFound) { }
         }
 
         /// <summary>
         /// An object's metadata can only be changed by copying the object onto itself with REPLACE.
-        /// That replaces all of its user metadata, leaving only the date key. Nothing happens when
+        /// That replaces all of its user metadata, leaving only the date key; the storage class and
+        /// server-side encryption are given again as an upload gives them. Nothing happens when
         /// the Metadata setting is off.
         /// </summary>
         public void SetDate(string path, DateTime dt)
@@ -649,6 +650,8 @@ namespace DriveMaker
                 request.DestinationKey = path;
                 request.DestinationBucket = Settings.Bucket;
                 request.Metadata.Add("x-amz-meta-fndate", dt.ToUniversalTime().Ticks.ToString());
+                request.StorageClass = Amazon.S3.S3StorageClass.FindValue(Settings.StorageClass);
+                if (Settings.EncryptFiles) { request.ServerSideEncryptionMethod = ServerSideEncryptionMethod.AES256; }
                 Client.CopyObject(request);
             }
         }
@@ -735,6 +738,14 @@ namespace DriveMaker
                     };
                     CompleteMultipartUploadResponse comresponse = Client.CompleteMultipartUpload(compRequest);
                     fail = (comresponse.HttpStatusCode != System.Net.HttpStatusCode.OK);
+                    if (fail)
+                    {
+                        throw new Exception("Upload error");
+                    }
+                }
+                else
+                {
+                    throw new Exception("Upload error");
                 }
             }
         }

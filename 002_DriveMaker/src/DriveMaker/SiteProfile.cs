@@ -61,6 +61,7 @@ namespace DriveMaker
 			NewProfile.MaxRequestsPerSecond = MaxRequestsPerSecond;
 			NewProfile.KeepAlive = KeepAlive;
 			NewProfile.ConnectAtStartup = ConnectAtStartup;
+			NewProfile.ServerOptions = ServerOptions;
 			NewProfile.SiteName = SiteName;
 			NewProfile.ServerTimeZoneShiftMins = ServerTimeZoneShiftMins;
 			NewProfile.ServerCharSet = ServerCharSet;

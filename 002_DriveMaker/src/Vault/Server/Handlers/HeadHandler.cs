@@ -22,8 +22,9 @@ namespace Vault.Server.Handlers
 
             context.Response.StatusCode = (int)HttpStatusCode.OK;
             context.Response.StatusDescription = HttpWorkerRequest.GetStatusDescription((int)HttpStatusCode.OK);
-            context.Response.ContentLength64 = 0;
-            context.Response.AppendHeader("Content-Type", "text/html");
+            var document = item as IDriveDocument;
+            context.Response.ContentLength64 = document != null ? document.Size : 0;
+            context.Response.AppendHeader("Content-Type", document != null ? document.MimeType : "text/html");
             context.Response.AppendHeader("Last-Modified", item.ModificationDate.ToUniversalTime().ToString("R"));
             context.Response.Close();
         }

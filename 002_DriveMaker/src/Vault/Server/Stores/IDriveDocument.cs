@@ -4,6 +4,7 @@ using System.IO;
 public interface IDriveDocument
 {
     long Size { get; }
+    string MimeType { get; }
     Stream OpenRead();
     /// <summary>Reads up to count bytes of stream into buffer (decrypted where the file is stored encrypted).</summary>
     int ReadChunk(Stream stream, byte[] buffer, int count);

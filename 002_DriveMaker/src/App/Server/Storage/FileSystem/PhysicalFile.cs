@@ -50,9 +50,8 @@ namespace App.Server.Storage.FileSystem {
         public Stream OpenRead() {
             Stream content = null;
             try {
-                // FileShare.None holds the file exclusively, so a second open fails until this
-                // stream is disposed.
-                content = new FileStream(FullPath, fileMode.Open, fileAccess.Read, fileShare.None);
+                // FileShare.Read lets other readers open the file at the same time.
+                content = new FileStream(FullPath, fileMode.Open, fileAccess.Read, fileShare.Read);
             } catch {
                 // Any open failure, including a missing file, surfaces as the same
                 // FileAccessException.
