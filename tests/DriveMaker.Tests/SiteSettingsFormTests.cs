@@ -113,7 +113,7 @@ namespace DriveMaker.Tests
         [InlineData("UserNameTextBox", " ", "Please enter a user name")]
         [InlineData("ConnectionTimeoutTextBox", "601", "Enter a valid connection timeout in seconds (1-600)")]
         [InlineData("TransmissionTimeoutTextBox", "0", "Enter a valid transmission timeout in seconds (1-600)")]
-        [InlineData("MaxRequestsTextBox", "35", "Enter a valid max request per second number (1-34)")]
+        [InlineData("MaxRequestsTextBox", "36", "Enter a valid max request per second number (1-35)")]
         [InlineData("ServerTimeZoneShiftTextBox", "1h", "Enter a valid time zone offset for the server, for example: \"-60\" to state that the server is one hour behind")]
         [InlineData("RunSyncEveryN_MinutesTextBox", "0", "Please enter a valid number of minutes to repeat the synchronization")]
         [InlineData("S3NewFileStorageClassComboBox", "-1", "Please enter valid S3 settings")]

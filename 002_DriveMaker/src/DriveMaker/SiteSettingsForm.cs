@@ -383,9 +383,9 @@ namespace DriveMaker
                         profile.MaxRequestsPerSecond = int.Parse(this.MaxRequestsTextBox.Text);
                         if (profile.Type == SiteProfile.ServerType.Ftp)
                         {
-                            // The range check applies only to FTP profiles, where 1 to 34 is
+                            // The range check applies only to FTP profiles, where 1 to 35 is
                             // accepted. For other types, any integer passes as long as it parses.
-                            if (profile.MaxRequestsPerSecond < 1 || profile.MaxRequestsPerSecond >= 35)
+                            if (profile.MaxRequestsPerSecond < 1 || profile.MaxRequestsPerSecond > 35)
                             {
                                 throw new System.Exception();
                             }
@@ -394,7 +394,7 @@ namespace DriveMaker
                     catch
                     {
                         hasError = true;
-                        MessageBox.Show("Enter a valid max request per second number (1-34)");
+                        MessageBox.Show("Enter a valid max request per second number (1-35)");
                     }
 
                     profile.ConnectAtStartup = this.ConnectAtStartupCheckbox.Checked;
