@@ -33,11 +33,10 @@ namespace DriveMakerAssistant
                             catch (Exception)
                             {
                             }
-                            // value compares as a long against the uint, so a stored value above
-                            // int.MaxValue reads negative and always counts as changed; a missing
-                            // or non-DWORD value leaves 0, which also forces a write unless the
-                            // size is 0.
-                            if (value != num2)
+                            // The DWORD reads as an int, so it is compared with its 32 bits as a
+                            // uint; a missing or non-DWORD value leaves 0, which forces a write
+                            // unless the size is 0.
+                            if ((uint)value != num2)
                             {
                                 // Sizes above int.MaxValue wrap to a negative int here but keep
                                 // the same 32 bits in the DWORD.
@@ -47,6 +46,8 @@ namespace DriveMakerAssistant
                         }
                         catch (Exception)
                         {
+                            // No key or no right to write it: the limit is not set.
+                            Environment.Exit(1);
                         }
                         // The service is restarted only when the value was written, since the
                         // client reads the limit at startup.
