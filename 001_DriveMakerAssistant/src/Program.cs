@@ -17,15 +17,14 @@ namespace DriveMakerAssistant
                     // args[1] is parsed before the command is checked, so a single argument throws
                     // IndexOutOfRangeException and a non-numeric size throws FormatException; both
                     // are swallowed by the outer catch.
-                    uint num2 = uint.Parse(args[1]);
+                    uint sizeLimit = uint.Parse(args[1]);
                     if (string.Compare(args[0], "check", true) == 0)
                     {
                         int value = 0;
-                        bool flag = false;
+                        bool limitWritten = false;
                         try
                         {
-                            Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.LocalMachine;
-                            Microsoft.Win32.RegistryKey key = localMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\WebClient\Parameters", Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+                            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\WebClient\Parameters", Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
                             try
                             {
                                 value = (int)key.GetValue("FileSizeLimitInBytes");
@@ -36,12 +35,12 @@ namespace DriveMakerAssistant
                             // The DWORD reads as an int, so it is compared with its 32 bits as a
                             // uint; a missing or non-DWORD value leaves 0, which forces a write
                             // unless the size is 0.
-                            if ((uint)value != num2)
+                            if ((uint)value != sizeLimit)
                             {
                                 // Sizes above int.MaxValue wrap to a negative int here but keep
                                 // the same 32 bits in the DWORD.
-                                key.SetValue("FileSizeLimitInBytes", (int)num2, Microsoft.Win32.RegistryValueKind.DWord);
-                                flag = true;
+                                key.SetValue("FileSizeLimitInBytes", (int)sizeLimit, Microsoft.Win32.RegistryValueKind.DWord);
+                                limitWritten = true;
                             }
                         }
                         catch (Exception)
@@ -51,7 +50,7 @@ namespace DriveMakerAssistant
                         }
                         // The service is restarted only when the value was written, since the
                         // client reads the limit at startup.
-                        if (flag && StopService("webclient", 30000))
+                        if (limitWritten && StopService("webclient", 30000))
                         {
                             StartService("webclient", 30000);
                         }
