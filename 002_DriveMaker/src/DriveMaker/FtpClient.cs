@@ -16,9 +16,9 @@ namespace DriveMaker
     {
         /// <summary>
         /// Passed to CreateFileW alongside FileAttributes.Normal as a hint that the file is read
-        /// front to back. unchecked keeps the hex literal as an int.
+        /// front to back.
         /// </summary>
-        private const int FILE_FLAG_SEQUENTIAL_SCAN = unchecked((int)0x08000000);
+        private const int FILE_FLAG_SEQUENTIAL_SCAN = 0x08000000;
         private const int ERROR_FILE_NOT_FOUND = 2;
         /// <summary>
         /// Written from another thread. It is copied to aborted on each chunk and checked every
@@ -142,7 +142,7 @@ namespace DriveMaker
         public List<string> ListDirectory(string directory)
         {
             if (directory != null && !directory.EndsWith("/")) { directory += "/"; }
-            FtpWebRequest request = GetRequest(GetDirectory(directory));
+            FtpWebRequest request = GetRequest(GetDirectoryUri(directory));
             request.UseBinary = true;
             request.Method = WebRequestMethods.Ftp.ListDirectory;
             string listing = GetResponseText(request);
@@ -164,7 +164,7 @@ namespace DriveMaker
             try
             {
                 if (directory != null && !directory.EndsWith("/")) { directory += "/"; }
-                FtpWebRequest request = GetRequest(GetDirectory(directory));
+                FtpWebRequest request = GetRequest(GetDirectoryUri(directory));
                 request.UseBinary = false;
                 request.Method = WebRequestMethods.Ftp.ListDirectory;
                 GetResponseText(request);
@@ -218,7 +218,7 @@ namespace DriveMaker
             {
                 attempt++;
                 retry = false;
-                directoryUri = GetDirectory(dir);
+                directoryUri = GetDirectoryUri(dir);
                 if (directoryUri != null && !directoryUri.EndsWith("/")) { directoryUri += "/"; }
                 System.Net.FtpWebRequest request = GetRequest(directoryUri);
                 request.UseBinary = true;
@@ -256,7 +256,7 @@ namespace DriveMaker
                 string lastSegment = directoryUri.Substring(directoryUri.LastIndexOf('/') + 1);
                 if (lastSegment == listing) { return new DirectoryListing(this, ListDetailed, InitialDirectory); }
             }
-            // lastListedDirectory was recorded by GetDirectory during the last attempt. It is
+            // lastListedDirectory was recorded by GetDirectoryUri during the last attempt. It is
             // instance state, so one instance should list only one directory at a time.
             return new DirectoryListing(listing, lastListedDirectory, this);
         }
@@ -331,8 +331,6 @@ namespace DriveMaker
 
         protected System.IO.FileStream OpenReadStream(string fileName, System.IO.FileShare share)
         {
-            System.IO.FileStream stream = null;
-
             // The managed enum values double as Win32 values here: FileShare.Read is
             // FILE_SHARE_READ, FileMode.Open is OPEN_EXISTING, and FileAttributes.Normal is
             // FILE_ATTRIBUTE_NORMAL.
@@ -345,9 +343,7 @@ namespace DriveMaker
             }
             // The FileStream takes ownership of the handle, so closing the stream closes the
             // handle.
-            stream = new System.IO.FileStream(handle, FileAccess.Read);
-
-            return stream;
+            return new System.IO.FileStream(handle, FileAccess.Read);
         }
 
         // returns false if transfer failed
@@ -429,7 +425,7 @@ namespace DriveMaker
                             }
                             finally
                             {
-                                if (requestStream != null) ((IDisposable)requestStream).Dispose();
+                                if (requestStream != null) requestStream.Dispose();
                             }
 
                             succeeded = !stopRequested;
@@ -548,8 +544,6 @@ namespace DriveMaker
         /// </summary>
         protected System.IO.FileStream CreateWriteStream(string fileName)
         {
-            System.IO.FileStream stream;
-
             // 128 FILE_ATTRIBUTE_NORMAL
             // 1 CREATE_NEW
             // 1 FILE_SHARE_READ
@@ -560,9 +554,7 @@ namespace DriveMaker
                 throw new NetworkDriveException(Marshal.GetLastWin32Error(), "Failed to create file: " + Win32ErrorHelper.GetLastErrorMessage());
             }
 
-            stream = new System.IO.FileStream(handle, FileAccess.Write);
-
-            return stream;
+            return new System.IO.FileStream(handle, FileAccess.Write);
         }
 
         // if sourceName does not contain "/", CurrentDirectory is prepended
@@ -573,8 +565,7 @@ namespace DriveMaker
             bool dataReceived = false;
             long bytesReceived = 0;
             aborted = false;
-            int bufferSize = BufferSize;
-            byte[] buffer = new byte[bufferSize];
+            byte[] buffer = new byte[BufferSize];
             bool transferStarted = false;
             int attempt = 0;
 
@@ -616,17 +607,17 @@ namespace DriveMaker
                                     {
                                         try
                                         {
-                                            int intLeft;
+                                            int bytesRead;
                                             do
                                             {
                                                 // read file in buffer-sized blocks.
-                                                intLeft = responseStream.Read(buffer, 0, buffer.Length);
-                                                bytesReceived += intLeft;
+                                                bytesRead = responseStream.Read(buffer, 0, buffer.Length);
+                                                bytesReceived += bytesRead;
 
-                                                localStream.Write(buffer, 0, intLeft);
+                                                localStream.Write(buffer, 0, bytesRead);
                                                 dataReceived = true;
                                                 chunkCount += 1;
-                                            } while (intLeft != 0 && !stopRequested);
+                                            } while (bytesRead != 0 && !stopRequested);
 
                                             responseStream.Close();
                                             localStream.Flush();
@@ -948,8 +939,7 @@ namespace DriveMaker
             bytesReceived = request.ContentOffset = localSize;
 
             int chunkCount = 0;
-            int bufferSize = BufferSize;
-            byte[] buffer = new byte[bufferSize];
+            byte[] buffer = new byte[BufferSize];
 
             try
             {
@@ -966,18 +956,18 @@ namespace DriveMaker
                                 long prevEnd = localStream.Length;
                                 bytesReceived = prevEnd;
 
-                                int intLeft;
+                                int bytesRead;
                                 do
                                 {
                                     // read file in buffer-sized blocks.
-                                    intLeft = responseStream.Read(buffer, 0, buffer.Length);
-                                    bytesReceived = (prevEnd = prevEnd + intLeft);
+                                    bytesRead = responseStream.Read(buffer, 0, buffer.Length);
+                                    bytesReceived = (prevEnd = prevEnd + bytesRead);
 
-                                    localStream.Write(buffer, 0, intLeft);
+                                    localStream.Write(buffer, 0, bytesRead);
                                     dataReceived = true;
                                     aborted = AbortRequested;
                                     chunkCount += 1;
-                                } while (intLeft != 0 && !stopRequested);
+                                } while (bytesRead != 0 && !stopRequested);
 
                                 responseStream.Close();
                                 localStream.Flush();
@@ -1031,8 +1021,7 @@ namespace DriveMaker
                     else
                     {
                         try { CloseHandle(handle); } catch { }
-                        var error = Win32ErrorHelper.CreateWin32Exception();
-                        throw error;
+                        throw Win32ErrorHelper.CreateWin32Exception();
                     }
                 }
                 catch (Exception ex)
@@ -1236,7 +1225,7 @@ namespace DriveMaker
             errorMessage = "";
             try
             {
-                long fileLength = GetFileSize(filename);
+                GetFileSize(filename);
                 return true;
             }
             catch (Exception ex)
@@ -1260,7 +1249,7 @@ namespace DriveMaker
         // e.g. /folder/subfolder/ -> /folder/subfolder
         public static string GetParentPath(string fullPath)
         {
-            // A root-level path like "/f.txt" yields "". GetDirectory treats "" as
+            // A root-level path like "/f.txt" yields "". GetDirectoryUri treats "" as
             // CurrentDirectory, not the root.
             string path = fullPath;
             if (path.EndsWith("/")) { path = path.Substring(0, path.Length - 1); }
@@ -1330,16 +1319,14 @@ namespace DriveMaker
                         if (statusDescription == null) { statusDescription = ""; }
                     }
                     catch { }
-                    System.Net.WebException error = new System.Net.WebException("550 file not found or connection error: " + ex.Message + ", " + statusDescription);
-                    throw error;
+                    throw new System.Net.WebException("550 file not found or connection error: " + ex.Message + ", " + statusDescription);
                 }
             }
             // A SIZE reply without a length leaves ContentLength at -1, and a listing without a
             // match leaves size at -1. Both end in this 550 exception.
             if (size == -1)
             {
-                System.Net.WebException error = new System.Net.WebException("550 file not found or connection error");
-                throw error;
+                throw new System.Net.WebException("550 file not found or connection error");
             }
 
             return size;
@@ -1536,7 +1523,7 @@ namespace DriveMaker
             return fileName;
         }
 
-        public string EncodeFullPath(string text)
+        public string DecodeFullPath(string text)
         {
             string fileName = text;
             if (EncodePaths)
@@ -1625,8 +1612,7 @@ namespace DriveMaker
             }
             if (URI.StartsWith("ftp://", StringComparison.InvariantCultureIgnoreCase))
             {
-                string[] pathSeparators = new string[] { "/" };
-                string[] segments = URI.Substring(6).Split(pathSeparators, System.StringSplitOptions.None);
+                string[] segments = URI.Substring(6).Split(separators, System.StringSplitOptions.None);
                 string path = "";
                 for (int i = 0; i < segments.Length; i++)
                 {
@@ -1757,14 +1743,14 @@ namespace DriveMaker
             return credentials;
         }
 
-        private string GetFullPath(string @file)
+        private string GetFullPath(string file)
         {
-            if (@file.Contains("/")) {
+            if (file.Contains("/")) {
                 // A name containing "/" is made absolute. A bare name is placed in
                 // CurrentDirectory.
-                return EnsureLeadingSlash(@file);
+                return EnsureLeadingSlash(file);
             } else {
-                return CurrentDirectory + @file;
+                return CurrentDirectory + file;
             }
         }
 
@@ -1781,7 +1767,7 @@ namespace DriveMaker
 
         // must start with /
         // if directory = "" then directory = CurrentDirectory
-        private string GetDirectory(string directory)
+        private string GetDirectoryUri(string directory)
         {
             string directoryUri;
             if (directory == "")
@@ -1828,8 +1814,6 @@ namespace DriveMaker
             int errorCode = 0;
             using (System.Net.FtpWebResponse response = (System.Net.FtpWebResponse)request.GetResponse())
             {
-                long length = response.ContentLength;
-
                 using (Stream responseStream = response.GetResponseStream())
                 {
                     using (StreamReader reader = new StreamReader(responseStream, Encoding))
@@ -1859,7 +1843,7 @@ namespace DriveMaker
                 // A client built without a host skips the request entirely.
                 if (host != null && host.Length > 0)
                 {
-                    FtpWebRequest request = GetRequest(GetDirectory("/"));
+                    FtpWebRequest request = GetRequest(GetDirectoryUri("/"));
                     request.KeepAlive = false;
                     // Closes every pooled connection in the group, including those used by clones.
                     // All errors in Disconnect are ignored.
