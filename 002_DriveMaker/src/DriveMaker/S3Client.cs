@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Amazon.S3.Model;
 using Amazon.S3;
-using Amazon.Runtime.SharedInterfaces;
 using System.Net;
 using IChunkWriter = Host.Server.Storage.Remote.IChunkWriter;
 using StorageHost = DriveMaker.S3Client;
@@ -196,7 +195,7 @@ namespace DriveMaker
         /// a multipart upload. Stream.Null stores an empty object. The same stream is returned to
         /// the caller.
         /// </summary>
-        public Stream WriteStream(IChunkWriter project, string path, Stream stream, long filesize, DateTime dt)
+        public Stream WriteStream(IChunkWriter file, string path, Stream stream, long filesize, DateTime dt)
         {
             if (Client == null) { throw new Exception("Client is disconnected"); }
             path = path.Replace('\\', '/');
@@ -207,30 +206,28 @@ namespace DriveMaker
             if (stream != Stream.Null)
             {
 
-                bool complete = false;
+                bool seekable = false;
 
                 // Reading Length is the probe: seekable streams answer and non-seekable streams
                 // throw.
                 try
                 {
                     var ss = stream.Length;
-                    complete = true;
+                    seekable = true;
                 }
                 catch
                 {
-                    complete = false;
+                    seekable = false;
                 }
 
-                if (!complete)
+                if (!seekable)
                 {
                     Log.WriteLine("Uploading: " + path);
-
-                    String keyName = path;
 
                     var initRequest = new Amazon.S3.Model.InitiateMultipartUploadRequest()
                     {
                         BucketName = Settings.Bucket,
-                        Key = keyName
+                        Key = path
                     };
                     // The original file time is stored as UTC ticks, which GetDirectory reads
                     // back.
@@ -257,7 +254,7 @@ namespace DriveMaker
                             var uploadRequest = new Amazon.S3.Model.UploadPartRequest
                             {
                                 BucketName = Settings.Bucket,
-                                Key = keyName,
+                                Key = path,
                                 UploadId = initResponse.UploadId,
                                 CalculateContentMD5Header = true
                             };
@@ -270,14 +267,14 @@ namespace DriveMaker
                             // buffer until it is full or the stream returns 0.
                             do
                             {
-                                num_read = stream.Read(pUnalignedBuffer, total_read, (int)(pUnalignedBuffer.Length - total_read));
+                                num_read = stream.Read(pUnalignedBuffer, total_read, pUnalignedBuffer.Length - total_read);
                                 total_read += num_read;
                             } while ((num_read != 0) && (total_read != pUnalignedBuffer.Length) && !(num_read <= 0 || total_read >= pUnalignedBuffer.Length));
 
                             // The chunk writer fills ms from the buffer. The part size and running
                             // total are taken from ms, not from total_read, so the writer may
                             // change the byte count.
-                            project.WriteChunk(ms, pUnalignedBuffer, total_read);
+                            file.WriteChunk(ms, pUnalignedBuffer, total_read);
 
                             ms.Flush();
                             // The SDK reads the part from the stream's current position, so it is
@@ -312,7 +309,7 @@ namespace DriveMaker
                             var abortMPURequest = new AbortMultipartUploadRequest()
                             {
                                 BucketName = Settings.Bucket,
-                                Key = keyName,
+                                Key = path,
                                 UploadId = initResponse.UploadId
                             };
                             // An abort frees the parts already stored on the service. The
@@ -326,7 +323,7 @@ namespace DriveMaker
                         var compRequest = new CompleteMultipartUploadRequest()
                         {
                             BucketName = Settings.Bucket,
-                            Key = keyName,
+                            Key = path,
                             UploadId = initResponse.UploadId,
                             PartETags = pETags
                         };
@@ -358,7 +355,7 @@ namespace DriveMaker
             }
             else
             {
-                ((ICoreAmazonS3)Client).UploadObjectFromStream(Settings.Bucket, path, Stream.Null, null);
+                Client.UploadObjectFromStream(Settings.Bucket, path, Stream.Null, null);
             }
             return stream;
         }
@@ -898,21 +895,21 @@ namespace DriveMaker
                         else
                         {
                             // must be in a subfolder, get folder name only
-                            string rname2 = rname.Substring(0, rname.IndexOf('\\'));
-                            if ((rname2.Length > 0) && (!pathhash.ContainsKey(rname2)))
+                            string folderName = rname.Substring(0, rname.IndexOf('\\'));
+                            if ((folderName.Length > 0) && (!pathhash.ContainsKey(folderName)))
                             {
-                                pathhash.Add(rname2, null);
+                                pathhash.Add(folderName, null);
 
                                 DriveEntryInfo entry = new DriveEntryInfo(Host);
                                 entry.SetType(DriveEntryInfo.EntryKind.Directory);
-                                entry.SetName(rname2);
+                                entry.SetName(folderName);
                                 // Path
                                 // The folder lies in the listed prefix, taken without its trailing
-                                // '/'; rname2 itself holds backslashes only, never '/'.
+                                // '/'; folderName itself holds backslashes only, never '/'.
                                 string p = path.TrimEnd('/');
-                                if (rname2.LastIndexOf('/') >= 0)
+                                if (folderName.LastIndexOf('/') >= 0)
                                 {
-                                    p = rname2.Substring(0, rname2.LastIndexOf('/'));
+                                    p = folderName.Substring(0, folderName.LastIndexOf('/'));
                                 }
                                 entry.SetPath(p);
 

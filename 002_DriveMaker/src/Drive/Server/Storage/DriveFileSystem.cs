@@ -24,8 +24,8 @@ namespace Drive.Server.Storage
 		{
 			get
 			{
-				var g = new DriveMaker.DriveEntryInfo(this.settings.Client);
-				return new DriveFolder(null, settings, this.rootPath, g);
+				var entry = new DriveMaker.DriveEntryInfo(this.settings.Client);
+				return new DriveFolder(null, settings, this.rootPath, entry);
 			}
 		}
 	}

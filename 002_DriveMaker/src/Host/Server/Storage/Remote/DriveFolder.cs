@@ -65,10 +65,10 @@ namespace Host.Server.Storage.Remote
                             children.Add(instance);
                         }
                     }
-                    foreach (DriveEntryInfo badUFinfo in dir.GetFiles())
+                    foreach (DriveEntryInfo fileEntry in dir.GetFiles())
                     {
                         {
-                            string name = Provider.GetFileName(badUFinfo.FullName);
+                            string name = Provider.GetFileName(fileEntry.FullName);
                             // see if the child has already been instantiated
                             IChunkWriter instance = null;
                             WeakReference weakInstance;
@@ -87,12 +87,12 @@ namespace Host.Server.Storage.Remote
                                 /* deal with filenames ends in .fnenc */
                                 // get whether it's encrypted or not
                                 bool encrypted = Provider.EncryptionEnabled &&
-                                    Provider.IsEncryptedName(badUFinfo.FullName);
+                                    Provider.IsEncryptedName(fileEntry.FullName);
                                 if (encrypted)
                                 {
-                                    badUFinfo.StripExtension(".fnenc");
+                                    fileEntry.StripExtension(".fnenc");
                                 }
-                                instance = new IChunkWriter(this, Provider, badUFinfo.FullName, badUFinfo, encrypted);
+                                instance = new IChunkWriter(this, Provider, fileEntry.FullName, fileEntry, encrypted);
                                 // add it to the hashtable
                                 this.childCache[name] = new WeakReference(instance);
                             }
@@ -198,9 +198,7 @@ namespace Host.Server.Storage.Remote
 
         public void Delete(IDriveItem item)
         {
-            DriveItem driveItem = (DriveItem)item;
-
-            string itemPath = driveItem.ItemPath;
+            string itemPath = ((DriveItem)item).ItemPath;
 
             if (item is IChunkWriter)
             {
@@ -370,9 +368,7 @@ namespace Host.Server.Storage.Remote
 
         public IDriveItem RenameItem(IDriveItem source, string newName)
         {
-            string sourcePath = "";
-            DriveItem dm = (DriveItem)source;
-            sourcePath = dm.ItemPath;
+            string sourcePath = ((DriveItem)source).ItemPath;
 
             //throw if no source path specified
             if (sourcePath.Equals(""))

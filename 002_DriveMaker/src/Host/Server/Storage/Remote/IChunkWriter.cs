@@ -132,7 +132,7 @@ namespace Host.Server.Storage.Remote
                         int psleft = plen % BlockSize;
                         for (int i = 0; i < psleft; i++)
                         {
-                            buffer[numBytesRead] = (byte)((byte)(random.Next() & 0xFF) ^ buffer[numBytesRead]);
+                            buffer[numBytesRead] = (byte)((random.Next() & 0xFF) ^ buffer[numBytesRead]);
                             numBytesRead++;
                         }
                     }
@@ -163,9 +163,9 @@ namespace Host.Server.Storage.Remote
                         byte[] data0 = new byte[count];
                         Array.Copy(buffer, data0, count);
 
-                        byte[] acerbity0 = Provider.Cipher.Encrypt(data0);
+                        byte[] edata0 = Provider.Cipher.Encrypt(data0);
 
-                        stream.Write(acerbity0, 0, acerbity0.Length);
+                        stream.Write(edata0, 0, edata0.Length);
                     }
                     else
                     {
@@ -173,9 +173,9 @@ namespace Host.Server.Storage.Remote
                         byte[] data1 = new byte[BlockSize * (count / BlockSize)];
                         Array.Copy(buffer, data1, data1.Length);
 
-                        byte[] acerbity1 = Provider.Cipher.Encrypt(data1);
+                        byte[] edata1 = Provider.Cipher.Encrypt(data1);
 
-                        stream.Write(acerbity1, 0, acerbity1.Length);
+                        stream.Write(edata1, 0, edata1.Length);
 
                         // encrypt partial sector
                         byte[] data = new byte[(count % BlockSize)];
@@ -240,7 +240,7 @@ namespace Host.Server.Storage.Remote
 
         public Stream OpenRead()
         {
-            Stream Ugh = null;
+            Stream result = null;
             string apath = "";
 
             apath = Entry.Path;
@@ -263,13 +263,12 @@ namespace Host.Server.Storage.Remote
                 try
                 {
                     Stream rawReadStream = s3.OpenRead(apath + ".fnenc");
-                    EncryptedFileStream decryptedReadStream = new EncryptedFileStream(Provider, s3, rawReadStream, null, false, DateTime.MinValue);
-                    Ugh = decryptedReadStream;
+                    result = new EncryptedFileStream(Provider, s3, rawReadStream, null, false, DateTime.MinValue);
                 }
                 catch (Exception)
                 {
                     Provider.ReleaseClient(s3);
-                    Ugh = null;
+                    result = null;
                     throw;
                 }
             }
@@ -280,17 +279,16 @@ namespace Host.Server.Storage.Remote
                 try
                 {
                     Stream rawReadStream = s3.OpenRead(apath);
-                    EncryptedFileStream decryptedReadStream = new EncryptedFileStream(Provider, s3, rawReadStream, null, false, DateTime.MinValue);
-                    Ugh = decryptedReadStream;
+                    result = new EncryptedFileStream(Provider, s3, rawReadStream, null, false, DateTime.MinValue);
                 }
                 catch (Exception)
                 {
                     Provider.ReleaseClient(s3);
-                    Ugh = null;
+                    result = null;
                     throw;
                 }
             }
-            return Ugh;
+            return result;
         }
 
         public bool SupportsRangeRead()
