@@ -18,9 +18,7 @@ namespace Drive.Server.Storage
 			this.entry = entry;
 			this.path = path;
 		}
-		//
-		// Summary:
-		//     Retrieves the path to the item.
+		/// <summary>Retrieves the path to the item.</summary>
 		public override string Path
 		{
 			get
@@ -28,9 +26,7 @@ namespace Drive.Server.Storage
 				return this.path;
 			}
 		}
-		//
-		// Summary:
-		//     Gets the display name for this item; renaming is not supported.
+		/// <summary>Gets the display name for this item; renaming is not supported.</summary>
 		public String Name
 		{
 			get

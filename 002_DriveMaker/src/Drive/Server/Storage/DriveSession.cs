@@ -223,17 +223,17 @@ namespace Drive.Server.Storage
 							{
 								v[i].Path = newPath;
 							}
-							bool removed2 = true;
-							while (removed2)
+							bool removed = true;
+							while (removed)
 							{
-								removed2 = false;
+								removed = false;
 								foreach (string path in listingCache.Keys)
 								{
 									// The trailing "/" stops "/a" from also matching "/ab".
 									if (path.StartsWith(oldPath + "/"))
 									{
 										listingCache.Remove(path);
-										removed2 = true;
+										removed = true;
 										break;
 									}
 								}
@@ -298,7 +298,7 @@ namespace Drive.Server.Storage
 						// The entry is taken out of the old parent's listing. It is added to the
 						// new parent only if that listing is cached. Otherwise it shows up when
 						// the new parent is next fetched.
-						DriveMaker.FileEntry g = null;
+						DriveMaker.FileEntry entry = null;
 						if (listingCache.ContainsKey(oldParent))
 						{
 							var v = listingCache[oldParent];
@@ -308,18 +308,18 @@ namespace Drive.Server.Storage
 								{
 									if (0 == String.Compare(curname, v[i].Filename, true))
 									{
-										g = v[i];
+										entry = v[i];
 										v.RemoveAt(i);
 										break;
 									}
 								}
 							}
 						}
-						if (listingCache.ContainsKey(newParent) && g != null)
+						if (listingCache.ContainsKey(newParent) && entry != null)
 						{
-							g.Path = newParent;
-							g.Rename(newPath.Substring(newPath.LastIndexOf('/') + 1));
-							listingCache[newParent].Add(g);
+							entry.Path = newParent;
+							entry.Rename(newPath.Substring(newPath.LastIndexOf('/') + 1));
+							listingCache[newParent].Add(entry);
 						}
 					}
 				}
@@ -483,15 +483,15 @@ namespace Drive.Server.Storage
 						}
 						if (!duplicate)
 						{
-							var g = new DriveMaker.FileEntry(this.Client);
+							var entry = new DriveMaker.FileEntry(this.Client);
 							// The date is set ahead by DelayedRemovalMinutes. For example, 5 gives
 							// now plus 5 minutes.
-							g.SetDate(DateTime.Now + new TimeSpan(0, Client.DelayedRemovalMinutes, 0));
-							g.SetName(curname);
-							g.SetSize(0);
-							g.SetType(DriveMaker.FileEntry.EntryKind.File);
-							g.SetPath(parentPath);
-							v.Add(g);
+							entry.SetDate(DateTime.Now + new TimeSpan(0, Client.DelayedRemovalMinutes, 0));
+							entry.SetName(curname);
+							entry.SetSize(0);
+							entry.SetType(DriveMaker.FileEntry.EntryKind.File);
+							entry.SetPath(parentPath);
+							v.Add(entry);
 						}
 
 					}
@@ -513,7 +513,7 @@ namespace Drive.Server.Storage
 					oldParent = "/";
 				}
 				string newParent = newPath.Substring(0, newPath.LastIndexOf('/'));
-				string neatname = newPath.Substring(newPath.LastIndexOf('/') + 1);
+				string newName = newPath.Substring(newPath.LastIndexOf('/') + 1);
 				if (newParent == "")
 				{
 					newParent = "/";
@@ -523,7 +523,7 @@ namespace Drive.Server.Storage
 				{
 					lock (listingCache)
 					{
-						DriveMaker.FileEntry g = null;
+						DriveMaker.FileEntry entry = null;
 						if (listingCache.ContainsKey(oldParent))
 						{
 							var v = listingCache[oldParent];
@@ -533,7 +533,7 @@ namespace Drive.Server.Storage
 								{
 									if (0 == String.Compare(curname, v[i].Filename, true))
 									{
-										g = v[i];
+										entry = v[i];
 										v.RemoveAt(i);
 										break;
 									}
@@ -541,12 +541,12 @@ namespace Drive.Server.Storage
 
 							}
 						}
-						if (g != null && listingCache.ContainsKey(newParent))
+						if (entry != null && listingCache.ContainsKey(newParent))
 						{
 							var v = listingCache[newParent];
-							g.Path = newParent;
-							g.Rename(neatname);
-							v.Add(g);
+							entry.Path = newParent;
+							entry.Rename(newName);
+							v.Add(entry);
 						}
 					}
 				}
@@ -563,7 +563,7 @@ namespace Drive.Server.Storage
 								{
 									if (0 == String.Compare(curname, v[i].Filename, true))
 									{
-										v[i].Rename(neatname);
+										v[i].Rename(newName);
 										break;
 									}
 								}
