@@ -56,8 +56,7 @@ namespace Server.Remote.FileSystem
             this.Session.Port = this.Port;
             this.Session.EnableSsl = this.UseSecureConnection;
             this.Session.UsePassive = this.PassiveMode;
-            bool flag = !this.PrepareCipher();
-            if (!flag)
+            if (this.PrepareCipher())
             {
                 // The probe uses a 15-second timeout and the earlier value is restored afterwards
                 // whether or not the probe succeeded.
@@ -125,15 +124,15 @@ namespace Server.Remote.FileSystem
                 System.DateTime now = System.DateTime.Now;
                 lock (this.listingCache)
                 {
-                    bool flag = true;
+                    bool expiredFound = true;
                     // Removing from the dictionary while enumerating its keys would throw, so each
                     // pass finds one expired key, breaks out, removes it and rescans until a pass
                     // finds none.
-                    while (flag)
+                    while (expiredFound)
                     {
                         System.TimeSpan span;
                         string expiredKey = "";
-                        flag = false;
+                        expiredFound = false;
                         foreach (string cachedKey in this.listingCache.Keys)
                         {
                             span = now - this.listingCache[cachedKey].Created;
@@ -143,11 +142,11 @@ namespace Server.Remote.FileSystem
                             if (span.TotalMinutes > this.CacheMinutes)
                             {
                                 expiredKey = cachedKey;
-                                flag = true;
+                                expiredFound = true;
                                 break;
                             }
                         }
-                        if (flag && (expiredKey.Length > 0))
+                        if (expiredFound && (expiredKey.Length > 0))
                         {
                             this.listingCache.Remove(expiredKey);
                         }
@@ -261,16 +260,16 @@ namespace Server.Remote.FileSystem
                     if (this.listingCache.ContainsKey(parentKey))
                     {
                         CachedListing parentListing = this.listingCache[parentKey];
-                        bool flag = false;
+                        bool exists = false;
                         for (int i = 0; i < parentListing.Count; i++)
                         {
                             if ((parentListing[i].Kind == RemoteEntry.EntryKind.Directory) && (string.Compare(name, parentListing[i].Filename, true) == 0))
                             {
-                                flag = true;
+                                exists = true;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!exists)
                         {
                             RemoteEntry entry = new RemoteEntry(this.Session);
                             entry.SetType(RemoteEntry.EntryKind.Directory);
@@ -295,7 +294,6 @@ namespace Server.Remote.FileSystem
                     {
                         // The listing of the deleted folder itself is dropped; cached listings of
                         // its subfolders stay under their own keys until they expire.
-                        CachedListing listing = this.listingCache[key];
                         this.listingCache.Remove(key);
                     }
                     string parentKey = key.Substring(0, key.LastIndexOf('/'));
@@ -372,18 +370,17 @@ namespace Server.Remote.FileSystem
                 {
                     if (this.listingCache.ContainsKey(parentKey))
                     {
-                        CachedListing parentListing;
-                        bool flag = false;
-                        parentListing = this.listingCache[parentKey];
+                        CachedListing parentListing = this.listingCache[parentKey];
+                        bool exists = false;
                         for (int i = 0; i < parentListing.Count; i++)
                         {
                             if ((parentListing[i].Kind == RemoteEntry.EntryKind.File) && (string.Compare(name, parentListing[i].Filename, true) == 0))
                             {
-                                flag = true;
+                                exists = true;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!exists)
                         {
                             RemoteEntry entry = new RemoteEntry(this.Session);
                             entry.SetDate(System.DateTime.Now);
@@ -436,7 +433,7 @@ namespace Server.Remote.FileSystem
         {
             if (this.CacheEnabled)
             {
-                bool flag = false;
+                bool found = false;
                 string key = path.ToUpper();
                 string parentKey = key.Substring(0, key.LastIndexOf('/'));
                 if (parentKey.Length == 0)
@@ -454,11 +451,11 @@ namespace Server.Remote.FileSystem
                             if ((parentListing[i].Kind == RemoteEntry.EntryKind.File) && (string.Compare(name, parentListing[i].Filename, true) == 0))
                             {
                                 parentListing[i].SetSize(size);
-                                flag = true;
+                                found = true;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!found)
                         {
                             RemoteEntry entry = new RemoteEntry(this.Session);
                             entry.SetDate(System.DateTime.Now);
@@ -484,13 +481,13 @@ namespace Server.Remote.FileSystem
 
         public bool IsEncryptedName(string name)
         {
-            bool flag = false;
+            bool encrypted = false;
             // The check ignores case, so "a.FNENC" counts as encrypted; null gives false.
             if ((name != null) && name.EndsWith(".fnenc", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                flag = true;
+                encrypted = true;
             }
-            return flag;
+            return encrypted;
         }
 
         /// <summary>

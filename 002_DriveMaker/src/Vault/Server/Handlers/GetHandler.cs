@@ -41,25 +41,23 @@ namespace Vault.Server.Handlers
                     context.Response.ContentLength64 = length;
                     stream = contentResource.OpenRead();
                 }
-                long sizeToRead = 0;
                 if (length > 0)
                 {
                     int read = 0;
 
                     requestContext.Logger?.Log("Beginning download...");
-                    while (length - sizeToRead > 0 && (read = contentResource.ReadChunk(stream, buf, (int)Math.Min(length - sizeToRead, buf.Length))) > 0)
+                    while (length - totalbytesread > 0 && (read = contentResource.ReadChunk(stream, buf, (int)Math.Min(length - totalbytesread, buf.Length))) > 0)
                     {
                         string msg = "Download @ " + DriveMaker.SizeFormatter.FormatSize(totalbytesread + read) + "...";
                         if (requestContext.Logger != null)
-                            if (sizeToRead % (1024 * 1024) == 0) requestContext.Logger.Log(msg);
-                        if (sizeToRead >= length) break;
-                        if ((read + sizeToRead) > length)
-                            read = (int)(length - sizeToRead);
+                            if (totalbytesread % (1024 * 1024) == 0) requestContext.Logger.Log(msg);
+                        if (totalbytesread >= length) break;
+                        if ((read + totalbytesread) > length)
+                            read = (int)(length - totalbytesread);
                         if (read <= 0)
                             break;
                         context.Response.OutputStream.Write(buf, 0, read);
                         totalbytesread += read;
-                        sizeToRead += read;
                     }
                     requestContext.Logger?.Log("Download finished");
                 }

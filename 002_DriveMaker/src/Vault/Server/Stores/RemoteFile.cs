@@ -138,7 +138,6 @@ namespace Vault.Server.Stores
         public static int ReadAll(byte[] buffer, int bytesToRead, Stream reader)
         {
             int read = 0;
-            int offsetPos = 0;
             if (buffer != null)
             {
                 if (buffer.Length >= bytesToRead)
@@ -150,7 +149,7 @@ namespace Vault.Server.Stores
                             int chunk = 0;
                             try
                             {
-                                chunk = reader.Read(buffer,offsetPos,bytesToRead-offsetPos);
+                                chunk = reader.Read(buffer,read,bytesToRead-read);
                             }
                             catch
                             {
@@ -158,7 +157,6 @@ namespace Vault.Server.Stores
                             }
                             if (chunk <= 0)
                                 break;
-                            offsetPos += chunk;
                             read +=chunk;
                             
                         } while (read != bytesToRead);
@@ -198,7 +196,7 @@ namespace Vault.Server.Stores
             return stream;
         }
 
-        void IDriveItem.SetModificationDate(DateTime a) { SetModificationDate(a); }
+        void IDriveItem.SetModificationDate(DateTime modificationDate) { SetModificationDate(modificationDate); }
         string IDriveItem.Name { get { return Name; } set { Name = value; } }
         bool IDriveItem.IsCollection { get { return IsCollection; } }
         int IDriveItem.Hidden { get { return Hidden; } }

@@ -134,30 +134,30 @@ namespace Vault.Server.Stores
         public void Delete(IDriveItem item)
         {
             var _item = (StoreEntry)item;
-            var folderPath = _item.ItemPath;
+            var itemPath = _item.ItemPath;
             lock (children) children.Remove(_item.Name);
             if (item is RemoteFile)
             {
-                Settings.Logger.Log("Delete file "+folderPath);
+                Settings.Logger.Log("Delete file "+itemPath);
                 if (((RemoteFile)item).IsEncrypted && Settings.EncryptionEnabled)
                 {
-                    if (!Settings.Connection.DeleteFile(folderPath + ".fnenc", false))
-                        throw new StorageException("Failed deleting file: " + folderPath);
-                    Settings.RemoveFile(folderPath + ".fnenc");
+                    if (!Settings.Connection.DeleteFile(itemPath + ".fnenc", false))
+                        throw new StorageException("Failed deleting file: " + itemPath);
+                    Settings.RemoveFile(itemPath + ".fnenc");
                 }
                 else
                 {
-                    if (!Settings.Connection.DeleteFile(folderPath, false))
-                        throw new StorageException("Failed deleting file: " + folderPath);
-                    Settings.RemoveFile(folderPath);
+                    if (!Settings.Connection.DeleteFile(itemPath, false))
+                        throw new StorageException("Failed deleting file: " + itemPath);
+                    Settings.RemoveFile(itemPath);
                 }
             }
             else
             {
-                Settings.Logger.Log("Delete folder "+folderPath);
-                if (!Settings.Connection.RemoveDirectory(folderPath))
-                    throw new StorageException("Failed deleting folder: " + folderPath);
-                Settings.RemoveDirectoryFromCache(folderPath);
+                Settings.Logger.Log("Delete folder "+itemPath);
+                if (!Settings.Connection.RemoveDirectory(itemPath))
+                    throw new StorageException("Failed deleting folder: " + itemPath);
+                Settings.RemoveDirectoryFromCache(itemPath);
             }
         }
 
@@ -202,17 +202,17 @@ namespace Vault.Server.Stores
             else
             {
                 Settings.Logger.Log("Upload "+source.ItemPath);
-                bool partialError = false;
+                bool aborted = false;
                 // A file stored encrypted is copied as stored, under its .fnenc name.
                 bool encrypted = ((RemoteFile)source).IsEncrypted && Settings.EncryptionEnabled;
                 string suffix = encrypted ? ".fnenc" : "";
-                if (!Settings.Connection.Upload(source.ItemPath + suffix, Settings.GetFileName(source.ItemPath + suffix), newPathName + suffix, false, out partialError) && !partialError)
+                if (!Settings.Connection.Upload(source.ItemPath + suffix, Settings.GetFileName(source.ItemPath + suffix), newPathName + suffix, false, out aborted) && !aborted)
                     throw new StorageException("Upload failed for: " + newPathName);
                 var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
                 f.SetType(DriveMaker.DriveEntryInfo.EntryKind.File);
                 f.SetName(newName);
                 f.SetSize(((RemoteFile)source).Size);
-                f.SetDate(((RemoteFile)source).ModificationDate);
+                f.SetDate(source.ModificationDate);
                 f.SetPath(ItemPath);
                 var file = new RemoteFile(this, Settings, newPathName, f, encrypted);
                 lock (children)
@@ -234,20 +234,20 @@ namespace Vault.Server.Stores
         
         public IDriveItem RenameItem(IDriveItem source, string newName)
         {
-            var sourceName = "";
+            var sourcePath = "";
             var _source = (StoreEntry)source;
 
-            sourceName = _source.ItemPath;
-            if (sourceName.Equals(""))
+            sourcePath = _source.ItemPath;
+            if (sourcePath.Equals(""))
                 throw new Exception("Path to the source item not defined.");
 
             var newPathName = Settings.CombinePath(ItemPath, newName);
 
             if (source.IsCollection)
             {
-                Settings.Logger.Log("Rename folder "+sourceName + " to "+newPathName);
-                if (!Settings.Connection.Move(sourceName, newPathName, false))
-                    throw new Exception("rename failed for: " + sourceName);
+                Settings.Logger.Log("Rename folder "+sourcePath + " to "+newPathName);
+                if (!Settings.Connection.Move(sourcePath, newPathName, false))
+                    throw new Exception("rename failed for: " + sourcePath);
                 var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
                 f.SetType(DriveMaker.DriveEntryInfo.EntryKind.Directory);
                 f.SetName(newName);
@@ -257,23 +257,23 @@ namespace Vault.Server.Stores
                 {
                     children[newName] = new WeakReference(folder);
                 }
-                Settings.MoveCacheEntry(sourceName, newPathName);
+                Settings.MoveCacheEntry(sourcePath, newPathName);
                 return folder;
             }
             else
             {
-                Settings.Logger.Log("Rename file" + sourceName + " to " + newPathName);
+                Settings.Logger.Log("Rename file" + sourcePath + " to " + newPathName);
                 if (((RemoteFile)source).IsEncrypted && Settings.EncryptionEnabled)
                 {
-                    if (!Settings.Connection.Move(sourceName + ".fnenc", newPathName + ".fnenc", false))
-                        throw new Exception("Rename failed for" + sourceName);
-                    Settings.RenameFile(sourceName + ".fnenc", newPathName+".fnenc");
+                    if (!Settings.Connection.Move(sourcePath + ".fnenc", newPathName + ".fnenc", false))
+                        throw new Exception("Rename failed for" + sourcePath);
+                    Settings.RenameFile(sourcePath + ".fnenc", newPathName+".fnenc");
                 }
                 else
                 {
-                    if (!Settings.Connection.Move(sourceName, newPathName, false))
-                        throw new Exception("Rename failed for: " + sourceName);
-                    Settings.RenameFile(sourceName, newPathName);
+                    if (!Settings.Connection.Move(sourcePath, newPathName, false))
+                        throw new Exception("Rename failed for: " + sourcePath);
+                    Settings.RenameFile(sourcePath, newPathName);
                 }
 
                 var f = new DriveMaker.DriveEntryInfo(Settings.Connection);
@@ -281,7 +281,7 @@ namespace Vault.Server.Stores
                 f.SetName(newName);
                 f.SetPath(ItemPath);
                 f.SetSize(((RemoteFile)source).Size);
-                f.SetDate(((RemoteFile)source).ModificationDate);
+                f.SetDate(source.ModificationDate);
                 var file = new RemoteFile(this, Settings, newPathName, f, ((RemoteFile)source).IsEncrypted);
                 lock (children)
                 {
@@ -291,7 +291,7 @@ namespace Vault.Server.Stores
             }
         }
 
-        void IDriveItem.SetModificationDate(DateTime a) { SetModificationDate(a); }
+        void IDriveItem.SetModificationDate(DateTime modificationDate) { SetModificationDate(modificationDate); }
         string IDriveItem.Name { get { return Name; } set { Name = value; } }
         bool IDriveItem.IsCollection { get { return IsCollection; } }
         int IDriveItem.Hidden { get { return Hidden; } }
