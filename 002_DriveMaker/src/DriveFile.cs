@@ -206,8 +206,7 @@ public sealed class DriveFile : DriveNode, IDriveDocument, IDriveItem
             try
             {
                 Stream backing = conn.OpenRead(Settings.PathMapper.ToRemotePath(FullPath) + ".fnenc");
-                EncryptedStream encryptedStream = new EncryptedStream(Settings, conn, backing, null, false, DateTime.MinValue);
-                str = encryptedStream;
+                str = new EncryptedStream(Settings, conn, backing, null, false, DateTime.MinValue);
             }
             catch (Exception)
             {
@@ -222,8 +221,7 @@ public sealed class DriveFile : DriveNode, IDriveDocument, IDriveItem
             try
             {
                 Stream backing = conn.OpenRead(Settings.PathMapper.ToRemotePath(FullPath));
-                EncryptedStream encryptedStream = new EncryptedStream(Settings, conn, backing, null, false, DateTime.MinValue);
-                str = encryptedStream;
+                str = new EncryptedStream(Settings, conn, backing, null, false, DateTime.MinValue);
             }
             catch (Exception)
             {
@@ -244,11 +242,10 @@ public sealed class DriveFile : DriveNode, IDriveDocument, IDriveItem
             var conn = Settings.AcquireSession();
             try
             {
-                string fnu = Settings.PathMapper.ToRemotePath(FullPath) + ".fnenc";
-                var backing = conn.Create(fnu);
-                EncryptedStream encryptedStream = new EncryptedStream(Settings, conn, backing, fnu, true,
+                string remotePath = Settings.PathMapper.ToRemotePath(FullPath) + ".fnenc";
+                var backing = conn.Create(remotePath);
+                str = new EncryptedStream(Settings, conn, backing, remotePath, true,
                         ModificationDate.ToUniversalTime());
-                str = encryptedStream;
             }
             catch (Exception)
             {
@@ -261,11 +258,10 @@ public sealed class DriveFile : DriveNode, IDriveDocument, IDriveItem
             var conn = Settings.AcquireSession();
             try
             {
-                string fnu = Settings.PathMapper.ToRemotePath(FullPath);
-                var backing = conn.Create(fnu);
-                EncryptedStream encryptedStream = new EncryptedStream(Settings, conn, backing, fnu,
+                string remotePath = Settings.PathMapper.ToRemotePath(FullPath);
+                var backing = conn.Create(remotePath);
+                str = new EncryptedStream(Settings, conn, backing, remotePath,
                         true, ModificationDate.ToUniversalTime());
-                str = encryptedStream;
             }
             catch (Exception)
             {

@@ -26,16 +26,16 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
             WeakReference existingFileReference;
             HashSet<WeakReference> existingItems;
             List<IDriveItem> items;
-            DirectoryListing obj;
+            DirectoryListing listing;
             try
             {
                 existingItems = new HashSet<WeakReference>(childCache.Values);
                 items = new List<IDriveItem>();
 
                 Settings.Log.Write("Get directory " + FullPath);
-                obj = Settings.ListDirectory(FullPath);
+                listing = Settings.ListDirectory(FullPath);
 
-                foreach (DriveEntryInfo dirInfo in obj.GetDirectories())
+                foreach (DriveEntryInfo dirInfo in listing.GetDirectories())
                 {
                     if (dirInfo.Filename != null && dirInfo.Filename != "." &&
                                              dirInfo.Filename != "..")
@@ -59,7 +59,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
                     }
                 }
 
-                foreach (DriveEntryInfo fileInfo in obj.GetFiles())
+                foreach (DriveEntryInfo fileInfo in listing.GetFiles())
                 {
                     fileName = Settings.GetFileName(fileInfo.FullName);
                     file = null;
@@ -331,7 +331,7 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
             infoObject.SetType(DriveEntryInfo.EntryKind.File);
             infoObject.SetName(destName);
             infoObject.SetSize(((DriveFile)source).Size);
-            infoObject.SetDate(((DriveFile)source).ModificationDate);
+            infoObject.SetDate(source.ModificationDate);
             infoObject.SetPath(FullPath);
 
             DriveFile newFile = new DriveFile(this, Settings, newItemPath, infoObject, encrypted);
@@ -437,14 +437,14 @@ public sealed class DriveFolder : DriveNode, IDriveCollection, IDriveItem
             Settings.CacheRenameFile(oldItemPath, newItemPath);
         }
 
-        DriveEntryInfo infoObject2 = new DriveEntryInfo(Settings.PathMapper);
-        infoObject2.SetType(DriveEntryInfo.EntryKind.File);
-        infoObject2.SetName(destName);
-        infoObject2.SetPath(FullPath);
-        infoObject2.SetSize(((DriveFile)source).Size);
-        infoObject2.SetDate(((DriveFile)source).ModificationDate);
+        DriveEntryInfo fileInfo = new DriveEntryInfo(Settings.PathMapper);
+        fileInfo.SetType(DriveEntryInfo.EntryKind.File);
+        fileInfo.SetName(destName);
+        fileInfo.SetPath(FullPath);
+        fileInfo.SetSize(((DriveFile)source).Size);
+        fileInfo.SetDate(source.ModificationDate);
 
-        DriveFile newFile = new DriveFile(this, Settings, newItemPath, infoObject2,
+        DriveFile newFile = new DriveFile(this, Settings, newItemPath, fileInfo,
                 ((DriveFile)source).IsEncrypted);
         childCache[destName] = new WeakReference(newFile);
 
