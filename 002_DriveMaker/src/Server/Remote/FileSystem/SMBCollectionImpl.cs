@@ -58,18 +58,18 @@ namespace Server.Remote.FileSystem
                 }
                 foreach (RemoteEntry entry in listing)
                 {
-                    WeakReference reference2;
+                    WeakReference reference;
                     if (entry.Kind == RemoteEntry.EntryKind.File)
                     {
                         string
                             fileName = this.FileSystem.GetFileName(entry.FullName);
                         FileItem file = null;
-                        if (this.children.TryGetValue(fileName, out reference2))
+                        if (this.children.TryGetValue(fileName, out reference))
                         {
-                            file = reference2.Target as FileItem;
+                            file = reference.Target as FileItem;
                             if (file == null)
                             {
-                                collection.Remove(reference2);
+                                collection.Remove(reference);
                             }
                         }
                         if (file == null)
@@ -77,12 +77,12 @@ namespace Server.Remote.FileSystem
                             // Only files ending in .fnenc while encryption is on are marked
                             // encrypted and have the extension stripped, so they show under their
                             // plain names.
-                            bool flag = this.FileSystem.EncryptFiles && this.FileSystem.IsEncryptedName(entry.FullName);
-                            if (flag)
+                            bool encrypted = this.FileSystem.EncryptFiles && this.FileSystem.IsEncryptedName(entry.FullName);
+                            if (encrypted)
                             {
                                 entry.StripEncryptedExtension();
                             }
-                            file = new FileItem(this, this.FileSystem, entry.FullName, entry, flag);
+                            file = new FileItem(this, this.FileSystem, entry.FullName, entry, encrypted);
                             this.children[fileName] = new WeakReference(file);
                         }
                         list.Add(file);
@@ -99,7 +99,7 @@ namespace Server.Remote.FileSystem
             CachedListing listing = this.FileSystem.GetListing(this.FullPath);
             foreach (RemoteEntry current in listing)
             {
-                bool flag;
+                bool encrypted;
                 // Skips the entry unless its name matches exactly, or encryption is on and it is a
                 // file named name plus ".fnenc", both compared ignoring case.
                 if ((string.Compare(current.Filename, name, true) != 0) && (!this.FileSystem.EncryptFiles || ((current.Kind != RemoteEntry.EntryKind.File) || (string.Compare(current.Filename, name + ".fnenc", true) != 0))))
@@ -110,8 +110,8 @@ namespace Server.Remote.FileSystem
                 {
                     return new DirectoryItem(this, this.FileSystem, path, current);
                 }
-                flag = this.FileSystem.EncryptFiles && this.FileSystem.IsEncryptedName(current.Filename);
-                if (flag)
+                encrypted = this.FileSystem.EncryptFiles && this.FileSystem.IsEncryptedName(current.Filename);
+                if (encrypted)
                 {
                     if (current.Filename.EndsWith(".fnenc", System.StringComparison.InvariantCultureIgnoreCase))
                     {
@@ -123,7 +123,7 @@ namespace Server.Remote.FileSystem
                         path = path.Substring(0, path.LastIndexOf('.'));
                     }
                 }
-                return new FileItem(this, this.FileSystem, path, current, flag);
+                return new FileItem(this, this.FileSystem, path, current, encrypted);
             }
             return null;
         }
@@ -223,13 +223,13 @@ namespace Server.Remote.FileSystem
                 return folder;
             }
             this.FileSystem.Log.Write("Upload " + source.FullPath);
-            bool skipped = false;
+            bool aborted = false;
             // A file stored encrypted is copied as stored, under its .fnenc name.
             bool encrypted = ((FileItem)source).IsEncrypted && this.FileSystem.EncryptFiles;
             string suffix = encrypted ? ".fnenc" : "";
-            // A transfer reported as skipped counts as success; only a failure that was not
-            // skipped throws.
-            if (!this.FileSystem.Session.Upload(source.FullPath + suffix, this.FileSystem.GetFileName(source.FullPath + suffix), path + suffix, false, out skipped) && !skipped)
+            // A transfer reported as aborted counts as success; only a failure that was not
+            // aborted throws.
+            if (!this.FileSystem.Session.Upload(source.FullPath + suffix, this.FileSystem.GetFileName(source.FullPath + suffix), path + suffix, false, out aborted) && !aborted)
             {
                 throw new FileSystemException("Upload failed for: " + path, null);
             }
