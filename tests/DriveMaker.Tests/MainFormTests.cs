@@ -116,7 +116,7 @@ namespace DriveMaker.Tests
             MainForm form = null;
             Run(() =>
             {
-                form = new MainForm(new[] { "AppPassword", "open sesame" }) { LastReminderSite = "open sesame" };
+                form = new MainForm(new[] { "AppPassword", "open sesame" }) { AppPassword = "open sesame" };
                 form.Show();
                 Application.DoEvents();
             }, dialog => Assert.True(false, "no password dialog expected"));

@@ -17,7 +17,7 @@ namespace DriveMaker
         /// <summary>
         /// The access password given on the command line ("AppPassword pw"), or "".
         /// </summary>
-        public string LastReminderSite = "";
+        public string AppPassword = "";
         public List<SiteProfile> Profiles = new List<SiteProfile>();
         public object ProfilesLock = new object();
 
@@ -119,7 +119,7 @@ namespace DriveMaker
             string error;
             DriveSettings settings = DriveSettings.Load(SettingsFile, out error);
             ServicePointManager.SecurityProtocol = settings.Protocol;
-            if (settings.UseKey && LastReminderSite != settings.SecretKey)
+            if (settings.UseKey && AppPassword != settings.SecretKey)
             {
                 PasswordForm passwordForm = new PasswordForm();
                 passwordForm.ExpectedPassword = settings.SecretKey;

@@ -150,7 +150,7 @@ namespace DriveMaker
 			{
 				AppPassword = args[1];
 			}
-			Application.Run(new MainForm(args) { LastReminderSite = AppPassword});
+			Application.Run(new MainForm(args) { AppPassword = AppPassword});
 		}
 	}
 }
