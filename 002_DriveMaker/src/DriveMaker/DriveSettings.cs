@@ -65,25 +65,25 @@ namespace DriveMaker
                 {
                     using (TextReader reader = new StreamReader(fileName, Encoding.Unicode))
                     {
-                        string s = reader.ReadLine();
-                        string s2 = reader.ReadLine();
+                        string useKeyLine = reader.ReadLine();
+                        string keyLine = reader.ReadLine();
 
-                        if (!String.IsNullOrEmpty(s) && s == "1" && !String.IsNullOrEmpty(s2))
+                        if (!String.IsNullOrEmpty(useKeyLine) && useKeyLine == "1" && !String.IsNullOrEmpty(keyLine))
                         {
-                            info.SecretKey  = KeyProtector.DecryptString(s2);
+                            info.SecretKey  = KeyProtector.DecryptString(keyLine);
                             // UseKey follows the recovered key, so a key that comes back empty
                             // leaves the key off.
                             info.UseKey = info.SecretKey.Length > 0;
                         }
 
-                        string s3 = reader.ReadLine();
-                        if (!String.IsNullOrEmpty(s3))
+                        string protocolLine = reader.ReadLine();
+                        if (!String.IsNullOrEmpty(protocolLine))
                         {
                             try
                             {
                                 // A protocol line that is not an integer leaves Protocol at its
                                 // default value instead of failing the load.
-                                info.Protocol = (SecurityProtocolType)int.Parse(s3);
+                                info.Protocol = (SecurityProtocolType)int.Parse(protocolLine);
                             }
                             catch { }
                         }

@@ -22,9 +22,8 @@ namespace DriveMaker
 		
 		public string Serialize()
 		{
-			string Text = "SYNCFOLDERSETTING|"+m_SourceFolder+"|"+m_TargetFolder+
+			return "SYNCFOLDERSETTING|"+m_SourceFolder+"|"+m_TargetFolder+
 					"|SYNCFOLDERSETTING";
-			return Text;
 		}
 		
 		public static SyncFolderPair Deserialize(string text)
@@ -102,7 +101,7 @@ namespace DriveMaker
 				
 		public string Serialize()
 		{
-			string Text = "S3SETTING|"+AccessKeyId+"|"+SecretAccessKey+"|"+
+			return "S3SETTING|"+AccessKeyId+"|"+SecretAccessKey+"|"+
 					(UseSsl?"1":"0")+"|"+
 					BucketName+"|"+AuthRegion+"|"+ObjectPrefix+"|"+
 					(ForcePathStyle?"1":"0")+"|"+
@@ -110,7 +109,6 @@ namespace DriveMaker
 					(CreateBucketIfMissing?"1":"0")+"|"+
 					StorageType+"|"+(UseV4Signature?"1":"0")+"|"+(PreserveFileDate?"1":"0")+"|"+
 					"S3SETTING";
-			return Text;
 		}
 		
 		public static S3Settings Deserialize(string text)

@@ -199,7 +199,7 @@ namespace DriveMaker
                         profile.Port = int.Parse(this.PortTextBox.Text);
                         // Accepted ports are 1 to 65535. A parse failure and an out-of-range value
                         // both end in the catch block below.
-                        if (profile.Port < 1 || profile.Port >= 65535 + 1)
+                        if (profile.Port < 1 || profile.Port > 65535)
                         {
                             throw new System.Exception();
                         }
@@ -223,7 +223,7 @@ namespace DriveMaker
                     try
                     {
                         profile.InternalPort = int.Parse(this.InternalPortTextBox.Text);
-                        if (profile.InternalPort < 1 || profile.InternalPort >= 65535 + 1)
+                        if (profile.InternalPort < 1 || profile.InternalPort > 65535)
                         {
                             throw new System.Exception();
                         }
@@ -417,7 +417,7 @@ namespace DriveMaker
                         profile.ServerCharSet = this.ServerCharSetTextBox.Text.Trim();
                         // GetEncoding throws for an unknown charset name. The result is discarded
                         // because the call only serves as validation.
-                        var unusedEncodingInfo = System.Text.Encoding.GetEncoding(profile.ServerCharSet);
+                        System.Text.Encoding.GetEncoding(profile.ServerCharSet);
                     }
                     catch
                     {
@@ -428,8 +428,7 @@ namespace DriveMaker
                         var encodingText = "";
                         encodingText += string.Format("{0,-18}\t", "Name");
                         encodingText += "Encoding Name\r\n";
-                        var encodingInfos = System.Text.Encoding.GetEncodings();
-                        foreach (var encodingInfo in encodingInfos)
+                        foreach (var encodingInfo in System.Text.Encoding.GetEncodings())
                         {
                             var encoding = encodingInfo.GetEncoding();
                             encodingText += string.Format("{0,-18}\t", encoding.WebName);
@@ -667,8 +666,7 @@ namespace DriveMaker
                     freeDriveLetters.Add(letter, new string(letter, 1) + ":\\");
                 }
 
-                var drives = System.IO.DriveInfo.GetDrives();
-                foreach (var driveInfo in drives)
+                foreach (var driveInfo in System.IO.DriveInfo.GetDrives())
                 {
                     // Only roots of the form "X:\" (three characters, letter first) are treated as
                     // drive letters.
@@ -689,9 +687,9 @@ namespace DriveMaker
                     }
                 }
 
-                foreach (var variable in freeDriveLetters.Keys)
+                foreach (var letter in freeDriveLetters.Keys)
                 {
-                    this.DriveLetterComboBox.Items.Add(freeDriveLetters[variable]);
+                    this.DriveLetterComboBox.Items.Add(freeDriveLetters[letter]);
                 }
 
                 if (this.DriveLetterComboBox.Items.Count > 0)
@@ -847,8 +845,7 @@ namespace DriveMaker
 
                     if (this.CurrentProfile.SyncFolders != null)
                     {
-                        var syncFolders = this.CurrentProfile.SyncFolders;
-                        foreach (var syncEntry in syncFolders)
+                        foreach (var syncEntry in this.CurrentProfile.SyncFolders)
                         {
                             if (syncEntry == null)
                                 continue;
@@ -988,8 +985,7 @@ namespace DriveMaker
             try
             {
                 {
-                    var selectedItems = this.FolderSyncListListView.SelectedItems;
-                    foreach (ListViewItem item in selectedItems)
+                    foreach (ListViewItem item in this.FolderSyncListListView.SelectedItems)
                     {
                         item.Remove();
                     }
