@@ -39,9 +39,7 @@ namespace DriveMaker
 
             public override String ToString()
             {
-                String text = "LocalName: " + LocalName + " RemoteName: " + RemoteName + " Comment: " + Comment + " lpProvider: " + Provider;
-
-                return text;
+                return "LocalName: " + LocalName + " RemoteName: " + RemoteName + " Comment: " + Comment + " lpProvider: " + Provider;
 
             }
         }
@@ -238,7 +236,7 @@ namespace DriveMaker
             bool result = false;
             try
             {
-                string[] files = System.IO.Directory.GetFiles(remoteName);
+                System.IO.Directory.GetFiles(remoteName);
                 result = true;
             }
             catch
@@ -308,12 +306,11 @@ namespace DriveMaker
             try
             {
                 int attempt = 0;
-                int maxAttempts = RetryCount;
                 NetResource root;
                 root = new NetResource();
                 List<NetResource> resources = new List<NetResource>();
-                // Usage 2 marks the root as a container so enumeration descends from it.
-                root.Usage = 0x00000002;
+                // The root is marked as a container so enumeration descends from it.
+                root.Usage = (int)ResourceUsage.Container;
                 EnumerateResources(ref resources, root, ResourceScope.Connected, ResourceType.Any, ResourceUsage.All, ResourceDisplayType.Share);
                 bool alreadyConnected = false;
                 // Remote names compare case-insensitively; entries without a remote name are
@@ -335,7 +332,7 @@ namespace DriveMaker
                     {
                         NetResource resource = new NetResource();
                         resource.Scope = 0;
-                        resource.dwType = 0x00000001;
+                        resource.dwType = (int)ResourceType.Disk;
                         resource.DisplayType = 0;
                         resource.Usage = 0;
                         int flags = 0x00000004;                  // CONNECT_TEMPORARY
@@ -378,7 +375,7 @@ namespace DriveMaker
 
                         attempt++;
                     }
-                    while (result == false && attempt < maxAttempts);
+                    while (result == false && attempt < RetryCount);
 
                     if (result == true)
                     {
@@ -432,7 +429,7 @@ namespace DriveMaker
                                     {
                                         resources.Add(resource);
                                     }
-                                    if ((resource.Usage & 2) == 2)
+                                    if ((resource.Usage & (int)ResourceUsage.Container) == (int)ResourceUsage.Container)
                                     {
                                         EnumerateResources(ref resources, resource, scope, type, usage, displayType);
                                     }

@@ -1843,10 +1843,9 @@ namespace ErrorLogging
             // %1-style inserts as they are, since no argument list is given.
             const int FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
             const int FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
-            Int32 rc;
-            // rc is the number of characters written, or 0 on failure. It is not checked, so
-            // failure shows up only as an empty result.
-            rc = FormatMessageW(
+            // FormatMessageW returns the number of characters written, or 0 on failure. It is not
+            // checked, so failure shows up only as an empty result.
+            FormatMessageW(
                             FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS,
                             null,
                             System.Runtime.InteropServices.Marshal.GetLastWin32Error(),
@@ -1869,10 +1868,9 @@ namespace ErrorLogging
             StringBuilder ret = new StringBuilder(255);
             const int FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
             const int FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
-            Int32 rc;
             // A language id of 0 lets the system pick the message language by its usual fallback
             // order. The text can therefore differ between machines with different UI languages.
-            rc = FormatMessageW(
+            FormatMessageW(
                             FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS,
                             null,
                             errorCode,
@@ -1917,8 +1915,7 @@ namespace ErrorLogging
             // The exception is always created, even if the try block failed. When GetErrorMessage
             // throws, sDesc is still "", and the exception carries an empty message without the
             // code.
-            Exception ret =  new Exception(sDesc);
-            return ret;
+            return new Exception(sDesc);
         }
     }
 }
