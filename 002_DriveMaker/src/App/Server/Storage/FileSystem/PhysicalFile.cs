@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using App.Server.Exceptions;
-using fileAccess = System.IO.FileAccess;
-using fileMode = System.IO.FileMode;
-using fileShare = System.IO.FileShare;
 
 namespace App.Server.Storage.FileSystem {
     public sealed class PhysicalFile : FileSystemEntry, IDriveDocument, IDriveItem {
@@ -51,7 +48,7 @@ namespace App.Server.Storage.FileSystem {
             Stream content = null;
             try {
                 // FileShare.Read lets other readers open the file at the same time.
-                content = new FileStream(FullPath, fileMode.Open, fileAccess.Read, fileShare.Read);
+                content = new FileStream(FullPath, FileMode.Open, FileAccess.Read, FileShare.Read);
             } catch {
                 // Any open failure, including a missing file, surfaces as the same
                 // FileAccessException.
@@ -65,7 +62,7 @@ namespace App.Server.Storage.FileSystem {
             if (append) {
                 // Append mode opens an existing file only (FileMode.Open) and, unlike the
                 // overwrite path, lets open failures propagate as the raw IO exception.
-                var appendStream = new FileStream(FullPath, fileMode.Open, fileAccess.ReadWrite, fileShare.None);
+                var appendStream = new FileStream(FullPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                 // Positioning at the end makes writes extend the file rather than overwrite it.
                 appendStream.Seek(0, SeekOrigin.End);
                 return appendStream;
@@ -74,7 +71,7 @@ namespace App.Server.Storage.FileSystem {
             Stream writeStream = null;
             try {
                 // FileMode.Create truncates an existing file to zero length or creates a new one.
-                writeStream = new FileStream(FullPath, fileMode.Create, fileAccess.ReadWrite, fileShare.None);
+                writeStream = new FileStream(FullPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
             } catch {
                 throw new FileAccessException(null, null);
             }
