@@ -60,7 +60,7 @@ namespace DriveMaker
                     // below are skipped.
                     foreach (Amazon.RegionEndpoint endpoint in Amazon.RegionEndpoint.EnumerableAllRegions)
                     {
-                        if (Settings.Region == endpoint.OriginalSystemName)
+                        if (Settings.StorageType == endpoint.OriginalSystemName)
                         {
                             found_reg = true;
                             config.RegionEndpoint = endpoint;
@@ -76,16 +76,16 @@ namespace DriveMaker
                     {
                         config.AuthenticationRegion = Settings.AuthRegion;
 
-                        string service = Settings.ServiceURL;
-                        if (Settings.Region != "s3compatible")
+                        string service = Settings.ServiceUrl;
+                        if (Settings.StorageType != "s3compatible")
                         {
-                            service = Settings.Region.Replace("http://", "").Replace("https://", "").Replace("s3://", "");
+                            service = Settings.StorageType.Replace("http://", "").Replace("https://", "").Replace("s3://", "");
                         }
-                        else if (Settings.ServiceSSL)
+                        else if (Settings.UseSsl)
                         {
                             // The test only looks for an "htt" prefix, so a URL that already
                             // carries http or https keeps its own scheme even when that disagrees
-                            // with ServiceSSL.
+                            // with UseSsl.
                             if (!service.StartsWith("htt"))
                             {
                                 service = "https://" + service;
@@ -101,7 +101,7 @@ namespace DriveMaker
 
                         // This repeats the scheme step for the region-derived host, which has not
                         // been through the branches above.
-                        if (Settings.ServiceSSL)
+                        if (Settings.UseSsl)
                         {
                             if (!service.StartsWith("htt"))
                             {
@@ -117,11 +117,11 @@ namespace DriveMaker
                         }
 
                         config.ServiceURL = service;
-                        config.ForcePathStyle = Settings.ServicePath;
+                        config.ForcePathStyle = Settings.ForcePathStyle;
 
                         // Turning V4 signing off selects signature version 2 with HMAC-SHA1, for
                         // services that do not accept version 4.
-                        if (!Settings.V4Signing)
+                        if (!Settings.UseV4Signature)
                         {
                             config.SignatureVersion = "2";
                             config.SignatureMethod = Amazon.Runtime.SigningAlgorithm.HmacSHA1;
@@ -129,8 +129,8 @@ namespace DriveMaker
                     }
 
                     // create the connection
-                    string key = KeyProtector.Decrypt(Settings.SecretKey);
-                    Client = new AmazonS3Client(Settings.AccessKey, key, config);
+                    string key = KeyProtector.Decrypt(Settings.SecretAccessKey);
+                    Client = new AmazonS3Client(Settings.AccessKeyId, key, config);
 
                     // list all of the buckets (will produce an error if wrong key)
                     ListBucketsResponse response = Client.ListBuckets();
@@ -138,7 +138,7 @@ namespace DriveMaker
                     // leaves the result false.
                     foreach (S3Bucket b in response.Buckets)
                     {
-                        if (String.Equals(b.BucketName, Settings.Bucket, StringComparison.InvariantCultureIgnoreCase))
+                        if (String.Equals(b.BucketName, Settings.BucketName, StringComparison.InvariantCultureIgnoreCase))
                         {
                             result = true;
                             break;
@@ -173,7 +173,7 @@ namespace DriveMaker
 
             try
             {
-                var response = Client.GetObject(Settings.Bucket, path);
+                var response = Client.GetObject(Settings.BucketName, path);
                 if (response.HttpStatusCode == System.Net.HttpStatusCode.OK)
                 {
                     result = response.ResponseStream;
@@ -226,14 +226,14 @@ namespace DriveMaker
 
                     var initRequest = new Amazon.S3.Model.InitiateMultipartUploadRequest()
                     {
-                        BucketName = Settings.Bucket,
+                        BucketName = Settings.BucketName,
                         Key = path
                     };
                     // The original file time is stored as UTC ticks, which GetDirectory reads
                     // back.
                     initRequest.Metadata.Add("x-amz-meta-fndate", dt.ToUniversalTime().Ticks.ToString());
                     initRequest.StorageClass = Amazon.S3.S3StorageClass.FindValue(Settings.StorageClass);
-                    if (Settings.EncryptFiles) { initRequest.ServerSideEncryptionMethod = ServerSideEncryptionMethod.AES256; }
+                    if (Settings.ServerSideEncryption) { initRequest.ServerSideEncryptionMethod = ServerSideEncryptionMethod.AES256; }
 
                     bool fail = false;
                     InitiateMultipartUploadResponse initResponse = Client.InitiateMultipartUpload(initRequest);
@@ -253,7 +253,7 @@ namespace DriveMaker
                         {
                             var uploadRequest = new Amazon.S3.Model.UploadPartRequest
                             {
-                                BucketName = Settings.Bucket,
+                                BucketName = Settings.BucketName,
                                 Key = path,
                                 UploadId = initResponse.UploadId,
                                 CalculateContentMD5Header = true
@@ -308,7 +308,7 @@ namespace DriveMaker
                         {
                             var abortMPURequest = new AbortMultipartUploadRequest()
                             {
-                                BucketName = Settings.Bucket,
+                                BucketName = Settings.BucketName,
                                 Key = path,
                                 UploadId = initResponse.UploadId
                             };
@@ -322,7 +322,7 @@ namespace DriveMaker
 
                         var compRequest = new CompleteMultipartUploadRequest()
                         {
-                            BucketName = Settings.Bucket,
+                            BucketName = Settings.BucketName,
                             Key = path,
                             UploadId = initResponse.UploadId,
                             PartETags = pETags
@@ -343,7 +343,7 @@ namespace DriveMaker
                 else
                 {
                     PutObjectRequest request = new PutObjectRequest();
-                    request.BucketName = Settings.Bucket;
+                    request.BucketName = Settings.BucketName;
                     request.Key = path;
                     request.InputStream = stream;
 
@@ -355,7 +355,7 @@ namespace DriveMaker
             }
             else
             {
-                Client.UploadObjectFromStream(Settings.Bucket, path, Stream.Null, null);
+                Client.UploadObjectFromStream(Settings.BucketName, path, Stream.Null, null);
             }
             return stream;
         }
@@ -384,7 +384,7 @@ namespace DriveMaker
             {
                 // set the stream data
                 PutObjectRequest request = new PutObjectRequest();
-                request.BucketName = Settings.Bucket;
+                request.BucketName = Settings.BucketName;
                 request.Key = path;
                 request.InputStream = ms;
 
@@ -408,7 +408,7 @@ namespace DriveMaker
 
             Log.WriteLine("Deleting file: " + path);
 
-            Client.DeleteObject(Settings.Bucket, path);
+            Client.DeleteObject(Settings.BucketName, path);
         }
 
         /// <summary>
@@ -431,7 +431,7 @@ namespace DriveMaker
 
             // first delete child items
             var lstRequest = new ListObjectsV2Request();
-            lstRequest.BucketName = Settings.Bucket;
+            lstRequest.BucketName = Settings.BucketName;
             lstRequest.Prefix = path;
             // The service returns at most 1,000 keys per page whatever is asked, so the
             // continuation token loop is what reaches every key.
@@ -444,7 +444,7 @@ namespace DriveMaker
 
                 foreach (S3Object obj in lstResponse.S3Objects)
                 {
-                    Client.DeleteObject(Settings.Bucket, obj.Key);
+                    Client.DeleteObject(Settings.BucketName, obj.Key);
                 }
                 lstRequest.ContinuationToken = lstResponse.NextContinuationToken;
             } while (lstResponse.IsTruncated);
@@ -454,8 +454,8 @@ namespace DriveMaker
             {
                 // GetObjectMetadata throws when no marker object exists. The empty catch then
                 // makes a folder without a marker succeed silently.
-                Client.GetObjectMetadata(Settings.Bucket, path);
-                Client.DeleteObject(Settings.Bucket, path);
+                Client.GetObjectMetadata(Settings.BucketName, path);
+                Client.DeleteObject(Settings.BucketName, path);
             }
             catch { }
         }
@@ -483,12 +483,12 @@ namespace DriveMaker
 
             CopyObjectRequest request = new CopyObjectRequest();
             request.DestinationKey = dest;
-            request.DestinationBucket = Settings.Bucket;
-            request.SourceBucket = Settings.Bucket;
+            request.DestinationBucket = Settings.BucketName;
+            request.SourceBucket = Settings.BucketName;
             request.SourceKey = path;
             Client.CopyObject(request);
 
-            Client.DeleteObject(Settings.Bucket, path);
+            Client.DeleteObject(Settings.BucketName, path);
         }
 
         /// <summary>
@@ -519,7 +519,7 @@ namespace DriveMaker
             }
 
             var lstRequest = new ListObjectsV2Request();
-            lstRequest.BucketName = Settings.Bucket;
+            lstRequest.BucketName = Settings.BucketName;
             lstRequest.Prefix = path;
             lstRequest.MaxKeys = 9999;
             int pathlen = path.Length;
@@ -543,9 +543,9 @@ namespace DriveMaker
                         try
                         {
                             retry = false;
-                            Client.CopyObject(Settings.Bucket, obj.Key, Settings.Bucket, np);
+                            Client.CopyObject(Settings.BucketName, obj.Key, Settings.BucketName, np);
 
-                            Client.DeleteObject(Settings.Bucket, obj.Key);
+                            Client.DeleteObject(Settings.BucketName, obj.Key);
                         }
                         catch (AmazonS3Exception amz)
                         {
@@ -578,7 +578,7 @@ namespace DriveMaker
 
             try
             {
-                Client.GetObjectMetadata(Settings.Bucket, path);
+                Client.GetObjectMetadata(Settings.BucketName, path);
 
                 // create the new name
                 string np = dest + path.Substring(path.Length);
@@ -592,9 +592,9 @@ namespace DriveMaker
                     try
                     {
                         retry = false;
-                        Client.CopyObject(Settings.Bucket, path, Settings.Bucket, np);
+                        Client.CopyObject(Settings.BucketName, path, Settings.BucketName, np);
 
-                        Client.DeleteObject(Settings.Bucket, path);
+                        Client.DeleteObject(Settings.BucketName, path);
                     }
                     catch (AmazonS3Exception amz)
                     {
@@ -626,13 +626,13 @@ namespace DriveMaker
         /// An object's metadata can only be changed by copying the object onto itself with REPLACE.
         /// That replaces all of its user metadata, leaving only the date key; the storage class and
         /// server-side encryption are given again as an upload gives them. Nothing happens when
-        /// the Metadata setting is off.
+        /// the PreserveFileDate setting is off.
         /// </summary>
         public void SetDate(string path, DateTime dt)
         {
             if (Client == null) { throw new Exception("Client is disconnected"); }
 
-            if (Settings.Metadata)
+            if (Settings.PreserveFileDate)
             {
                 path = path.Replace('\\', '/');
                 if (path.StartsWith("/"))
@@ -642,13 +642,13 @@ namespace DriveMaker
 
                 CopyObjectRequest request = new CopyObjectRequest();
                 request.MetadataDirective = S3MetadataDirective.REPLACE;
-                request.SourceBucket = Settings.Bucket;
+                request.SourceBucket = Settings.BucketName;
                 request.SourceKey = path;
                 request.DestinationKey = path;
-                request.DestinationBucket = Settings.Bucket;
+                request.DestinationBucket = Settings.BucketName;
                 request.Metadata.Add("x-amz-meta-fndate", dt.ToUniversalTime().Ticks.ToString());
                 request.StorageClass = Amazon.S3.S3StorageClass.FindValue(Settings.StorageClass);
-                if (Settings.EncryptFiles) { request.ServerSideEncryptionMethod = ServerSideEncryptionMethod.AES256; }
+                if (Settings.ServerSideEncryption) { request.ServerSideEncryptionMethod = ServerSideEncryptionMethod.AES256; }
                 Client.CopyObject(request);
             }
         }
@@ -672,12 +672,12 @@ namespace DriveMaker
 
                 var initRequest = new Amazon.S3.Model.InitiateMultipartUploadRequest()
                 {
-                    BucketName = Settings.Bucket,
+                    BucketName = Settings.BucketName,
                     Key = targetPath
                 };
                 initRequest.Metadata.Add("x-amz-meta-fndate", dt.ToUniversalTime().Ticks.ToString());
                 initRequest.StorageClass = Amazon.S3.S3StorageClass.FindValue(Settings.StorageClass);
-                if (Settings.EncryptFiles) { initRequest.ServerSideEncryptionMethod = ServerSideEncryptionMethod.AES256; }
+                if (Settings.ServerSideEncryption) { initRequest.ServerSideEncryptionMethod = ServerSideEncryptionMethod.AES256; }
 
 
                 InitiateMultipartUploadResponse initResponse = Client.InitiateMultipartUpload(initRequest);
@@ -692,7 +692,7 @@ namespace DriveMaker
                     {
                         var uploadRequest = new Amazon.S3.Model.UploadPartRequest
                         {
-                            BucketName = Settings.Bucket,
+                            BucketName = Settings.BucketName,
                             Key = targetPath,
                             UploadId = initResponse.UploadId,
                             InputStream = st,
@@ -716,7 +716,7 @@ namespace DriveMaker
                     {
                         var abortMPURequest = new AbortMultipartUploadRequest()
                         {
-                            BucketName = Settings.Bucket,
+                            BucketName = Settings.BucketName,
                             Key = targetPath,
                             UploadId = initResponse.UploadId
                         };
@@ -728,7 +728,7 @@ namespace DriveMaker
 
                     var compRequest = new CompleteMultipartUploadRequest()
                     {
-                        BucketName = Settings.Bucket,
+                        BucketName = Settings.BucketName,
                         Key = targetPath,
                         UploadId = initResponse.UploadId,
                         PartETags = pETags
@@ -801,7 +801,7 @@ namespace DriveMaker
 
             // get contents
             var lstRequest = new Amazon.S3.Model.ListObjectsV2Request();
-            lstRequest.BucketName = Settings.Bucket;
+            lstRequest.BucketName = Settings.BucketName;
 
             path = path.Replace('\\', '/');
             // Both "/" and "" list the bucket root, with an empty prefix.
@@ -865,12 +865,12 @@ namespace DriveMaker
                             // Size
                             entry.SetSize(obj.Size);
 
-                            // Date: the object's own, replaced by the stored file date when Metadata is on
+                            // Date: the object's own, replaced by the stored file date when PreserveFileDate is on
                             entry.SetDate(obj.LastModified);
-                            if (Settings.Metadata)
+                            if (Settings.PreserveFileDate)
                             {
                                 bool set_date = false;
-                                var md = Client.GetObjectMetadata(Settings.Bucket, obj.Key);
+                                var md = Client.GetObjectMetadata(Settings.BucketName, obj.Key);
                                 if (md.Metadata.Keys.Contains("x-amz-meta-fndate"))
                                 {
                                     string s = md.Metadata["x-amz-meta-fndate"];

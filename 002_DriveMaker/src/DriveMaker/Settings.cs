@@ -60,19 +60,6 @@ namespace DriveMaker
 		public bool UseV4Signature = true;
 		public bool PreserveFileDate;
 
-		// The names S3Client reads. Its Region is the endpoint selector (StorageType); the
-		// signing region is AuthRegion.
-		public string Region { get { return StorageType; } set { StorageType = value; } }
-		public string AccessKey { get { return AccessKeyId; } set { AccessKeyId = value; } }
-		public string SecretKey { get { return SecretAccessKey; } set { SecretAccessKey = value; } }
-		public bool ServiceSSL { get { return UseSsl; } set { UseSsl = value; } }
-		public string Bucket { get { return BucketName; } set { BucketName = value; } }
-		public string ServiceURL { get { return ServiceUrl; } set { ServiceUrl = value; } }
-		public bool ServicePath { get { return ForcePathStyle; } set { ForcePathStyle = value; } }
-		public bool V4Signing { get { return UseV4Signature; } set { UseV4Signature = value; } }
-		public bool EncryptFiles { get { return ServerSideEncryption; } set { ServerSideEncryption = value; } }
-		public bool Metadata { get { return PreserveFileDate; } set { PreserveFileDate = value; } }
-
 		public S3Settings()
 		{
 			
